@@ -1,0 +1,64 @@
+using System.Composition;
+using Cognex.Designer.Core.Internal.TypeLoader;
+using Cognex.Designer.DeepLearning.IDE.Internal.Actions;
+using Cognex.Designer.DeepLearning.IDE.Properties;
+using Cognex.Designer.Editor.Modes;
+using Cognex.Designer.IDE.Documents;
+using Cognex.Designer.IDE.Explorer.ContextMenu;
+using Cognex.Designer.IDE.Explorer.Internal.MenuItems;
+using Cognex.Designer.UI.Utils;
+using ViDi2.Common.Utilities;
+using ViDi2.Common.Utilities.ErrorHandling;
+using ViDi2.Common.Utilities.ErrorHandling.Interfaces;
+using ViDi2.Common.Utilities.Logging;
+using ViDi2.Common.Utilities.Logging.Interfaces;
+using ViDi2.Training;
+using ViDi2.Training.UI;
+using ViDi2.UI.ViewModels;
+
+
+namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer.ContextMenu
+{
+  /// <summary>
+  /// Despite the class name, this entry uses the ImportWorkspace label and runs the workspace
+  /// import.
+  /// </summary>
+  [ExportContextMenuEntry(typeof(Resources), nameof(Resources.ImportWorkspace), CategorySet = "0New", OrderSet = 1)]
+  [Shared]
+  public class EditSequenceIOMenuItem : SingleSubjectMenuItem
+  {
+    private readonly IDocumentManager _documentManager;
+    private readonly ISupportedTypes _supportedTypes;
+    private readonly IBackgroundWaiter _waiter;
+    [ImportingConstructor]
+    public EditSequenceIOMenuItem(
+      IDocumentManager documentManager,
+      Editor.Modes.IDevEnvModeProvider modeProvider,
+      ISupportedTypes supportedTypes) : base(modeProvider)
+    {
+      _documentManager = documentManager;
+      _supportedTypes = supportedTypes;
+    }
+
+    protected override void InternalExecuteDefault(object subject)
+    {
+      TrainingWorkspaceActions.ImportWorkspace(subject as DeepLearningSubTaskBase);
+    }
+
+    protected override bool InternalGetIsVisible(object subject)
+    {
+      // Hidden for the subject of the current document; CurrentDocument is dereferenced without a
+      // null check.
+      return subject is DeepLearningSubTaskBase && !(_documentManager.CurrentDocument.Subject == subject);
+    }
+
+    protected override bool InternalGetIsEnabled(object subject)
+    {
+      var subTask = subject as DeepLearningSubTaskBase;
+      // Import needs a training device rather than an existing workspace, and only works in
+      // programming mode.
+      return subTask?.TrainingDevice != null && ModeProvider.Mode == DevEnvMode.Programming;
+
+    }
+  }
+}
