@@ -21,5 +21,18 @@ namespace Cognex.Designer.DeepLearning
       /// Has no display name, unlike the other modes.
       /// </summary>
       Tweaking,
+
+      Train,
+
+      /// <summary>
+      /// Blocks skip their execution.
+      /// </summary>
+      None,
+
+      Add,
+
+      Invalid,
+
+      Remote,
    }
 }

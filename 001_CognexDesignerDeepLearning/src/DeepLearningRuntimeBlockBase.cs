@@ -15,13 +15,14 @@ using IInitialization = Cognex.Designer.Core.IInitialization;
 using IWorkspace = ViDi2.Runtime.IWorkspace;
 using IControl = ViDi2.Runtime.IControl;
 using IStream = ViDi2.Runtime.IStream;
+using Exception = System.Exception;
 
 namespace Cognex.Designer.DeepLearning
 {
     using ServiceLocator = ViDi2.Common.Utilities.ServiceLocator;
 
     [TypeName("DeepLearningRuntimeBlockBase")]
-    public abstract class DeepLearningRuntimeBlockBase : ConfigurableBlock, IDeepLearningRuntimeBlock
+    public abstract class DeepLearningRuntimeBlockBase : ConfigurableBlock, IDeepLearningRuntimeBlock, ILogErrors, IAddWorkspaceFromFileToList
     {
         protected static readonly ILogger Logger = LogManager.GetLogger("Cognex.Designer.DeepLearning.RuntimeBlock");
         private ISample _sample;

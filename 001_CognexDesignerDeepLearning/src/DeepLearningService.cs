@@ -16,6 +16,7 @@ namespace Cognex.Designer.DeepLearning
 
         public List<DeepLearningRuntimeBlockBase> DlRuntimeBlocks { get; } = new List<DeepLearningRuntimeBlockBase>();
         private List<DeepLearningRuntimeBlockBase> RemovedDlRuntimeBlocks { get; } = new List<DeepLearningRuntimeBlockBase>();
+        public List<DeepLearningSubTaskBase> DlSubTasks { get; } = new List<DeepLearningSubTaskBase>();
 
         public DeepLearningService(IProjectSource projectSource, IProjectOverrideConfiguration projectOverrideConfiguration)
             : base(projectSource, projectOverrideConfiguration)
@@ -67,6 +68,16 @@ namespace Cognex.Designer.DeepLearning
         {
             DlRuntimeBlocks.Remove(block);
             RemovedDlRuntimeBlocks.Add(block);
+        }
+
+        public void AddSubTask(DeepLearningSubTaskBase subTask)
+        {
+            DlSubTasks.Add(subTask);
+        }
+
+        public void RemoveSubTask(DeepLearningSubTaskBase subTask)
+        {
+            DlSubTasks.Remove(subTask);
         }
 
         /// <summary>

@@ -1,14 +1,9 @@
 using Cognex.Designer.Core;
-using Cognex.Designer.Core.Framework;
 using Cognex.Designer.Core.Internal;
 using Cognex.Designer.Core.Internal.Serialization;
 using Cognex.Designer.Core.Project;
-using Cognex.Designer.Core.Security;
 using Cognex.Designer.Core.Tags.Internal;
-using Cognex.Designer.Core.WPF;
-using Cognex.Designer.DeepLearning.Internal;
 using Cognex.Designer.DeepLearning.Internal.Devices;
-using Cognex.Designer.DeepLearning.Security;
 using Cognex.Designer.Sequences;
 using Cognex.Designer.Sequences.Internal;
 using Cognex.Designer.Sequences.Internal.Blocks;
@@ -25,6 +20,7 @@ using System.Reflection;
 using Cognex.ServiceLocator;
 using ViDi2;
 using ViDi2.Training;
+using Exception = System.Exception;
 
 namespace Cognex.Designer.DeepLearning
 {
@@ -417,7 +413,7 @@ namespace Cognex.Designer.DeepLearning
         }
 
         [Published]
-        public virtual IControl Control
+        public virtual ViDi2.IControl Control
         {
             get 
             {

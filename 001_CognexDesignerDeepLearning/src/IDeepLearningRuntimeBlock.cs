@@ -13,7 +13,7 @@ namespace Cognex.Designer.DeepLearning
         /// <summary>
         /// The internal control of the runtime device
         /// </summary>
-        IControl Control { get; }
+        ViDi2.Runtime.IControl Control { get; }
 
         /// <summary>
         /// Accepted input Image if set
@@ -33,7 +33,7 @@ namespace Cognex.Designer.DeepLearning
         /// <summary>
         /// The workspace loaded onto the runtime block
         /// </summary>
-        IWorkspace Workspace { get; }
+        ViDi2.Runtime.IWorkspace Workspace { get; }
 
         /// <summary>
         /// Name of the workspace loaded onto the runtime block

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cognex.Designer.Core;
-using Cognex.Designer.Core.DataTypes;
 using Cognex.Designer.DeepLearning.Properties;
 
 namespace Cognex.Designer.DeepLearning

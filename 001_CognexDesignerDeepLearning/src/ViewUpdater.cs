@@ -7,6 +7,7 @@ using Cognex.Designer.DeepLearning.Properties;
 using ViDi2;
 using ViDi2.Training;
 using IProgress = ViDi2.Training.IProgress;
+using Exception = System.Exception;
 
 namespace Cognex.Designer.DeepLearning
 {

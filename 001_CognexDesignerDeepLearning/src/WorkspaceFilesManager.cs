@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ViDi2;
 using ViDi2.Common.Utilities;
+using Exception = System.Exception;
 
 namespace Cognex.Designer.DeepLearning
 {

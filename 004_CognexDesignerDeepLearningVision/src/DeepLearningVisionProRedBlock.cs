@@ -2,7 +2,6 @@ using System;
 
 using Cognex.VisionPro;
 using Cognex.Designer.Core;
-using Cognex.Designer.Core.Internal.Host;
 using Cognex.Designer.DeepLearning.VisionPro.Properties;
 using Cognex.Designer.DeepLearning;
 using Cognex.Designer.Sequences;

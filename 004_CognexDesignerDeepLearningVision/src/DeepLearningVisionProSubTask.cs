@@ -18,8 +18,8 @@ using System.Linq;
 using ViDi2;
 using ViDi2.Training;
 using ViDi2.Training.UI.ViewModels;
-using ViDi2.Training.UI.Views;
 using ViDi2.VisionPro;
+using Exception = System.Exception;
 
 namespace Cognex.Designer.DeepLearning.VisionPro
 {
@@ -90,7 +90,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
             if (!TrainingWorkspace.IsReady)
             {
                 LogManager.GetLogger(typeof(DeepLearningVisionProSubTask)).Error(Resources.DeploymentFailedWorkspaceIsNotReady);
-                throw new InvalidOperationException(Resources.DeploymentFailedWorkspaceIsNotReady);
+                throw new System.InvalidOperationException(Resources.DeploymentFailedWorkspaceIsNotReady);
             }
         }
 

@@ -1,5 +1,5 @@
 using Cognex.Designer.Core;
-using Cognex.Designer.Core.Internal.Host;
+using static Cognex.Designer.Core.Internal.Host;
 using Cognex.Designer.DeepLearning.Internal.Interfaces;
 using Cognex.ServiceLocator;
 using ViDi2.Common.Utilities;

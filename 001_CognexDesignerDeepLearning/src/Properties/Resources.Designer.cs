@@ -49,11 +49,92 @@ namespace Cognex.Designer.DeepLearning.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to &apos;{0}&apos; is not the name of a stream in the current workspace.
+        /// </summary>
+        public static string ___0___IsNotTheNameOfAStreamInTheCurrentWorkspace {
+            get {
+                return ResourceManager.GetString("___0___IsNotTheNameOfAStreamInTheCurrentWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}_Cloned.
+        /// </summary>
+        public static string _0_Cloned {
+            get {
+                return ResourceManager.GetString("_0_Cloned", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} {1} remaining.
+        /// </summary>
+        public static string _01Remaining {
+            get {
+                return ResourceManager.GetString("_01Remaining", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Advanced Parameters.
         /// </summary>
         public static string AdvancedParameters {
             get {
                 return ResourceManager.GetString("AdvancedParameters", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All Files.
+        /// </summary>
+        public static string AllFiles {
+            get {
+                return ResourceManager.GetString("AllFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot connect to the service (timeout).
+        /// </summary>
+        public static string CannotConnectToServiceTimeout {
+            get {
+                return ResourceManager.GetString("CannotConnectToServiceTimeout", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot use mode {0} when deployed.
+        /// </summary>
+        public static string CannotUseMode0WhenDeployed {
+            get {
+                return ResourceManager.GetString("CannotUseMode0WhenDeployed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot use mode {0} when no runtime device is associated.
+        /// </summary>
+        public static string CannotUseMode0WhenNoRuntimeDeviceIsAssociated {
+            get {
+                return ResourceManager.GetString("CannotUseMode0WhenNoRuntimeDeviceIsAssociated", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot use mode {0} when no training device is associated.
+        /// </summary>
+        public static string CannotUseMode0WhenNoTrainingDeviceIsAssociated {
+            get {
+                return ResourceManager.GetString("CannotUseMode0WhenNoTrainingDeviceIsAssociated", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Database.
+        /// </summary>
+        public static string Database {
+            get {
+                return ResourceManager.GetString("Database", resourceCulture);
             }
         }
         
@@ -76,6 +157,51 @@ namespace Cognex.Designer.DeepLearning.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Default.
+        /// </summary>
+        public static string Default {
+            get {
+                return ResourceManager.GetString("Default", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The deployed state does not match mode {0}.
+        /// </summary>
+        public static string DeployedAndMode0Missmatch {
+            get {
+                return ResourceManager.GetString("DeployedAndMode0Missmatch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit the training database.
+        /// </summary>
+        public static string EditTheTrainingDatabase {
+            get {
+                return ResourceManager.GetString("EditTheTrainingDatabase", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Estimating time remaining....
+        /// </summary>
+        public static string EstimatingTimeRemaining {
+            get {
+                return ResourceManager.GetString("EstimatingTimeRemaining", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to GPU List.
+        /// </summary>
+        public static string GPUList {
+            get {
+                return ResourceManager.GetString("GPUList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Please check that you have the license for the features used (image storing).
         /// </summary>
         public static string HDMLoad_LicenseError {
@@ -85,7 +211,79 @@ namespace Cognex.Designer.DeepLearning.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VisionPro Deep Learning is not licensed to run on this device. Select another device or purchase a license.
+        ///   Looks up a localized string similar to hour.
+        /// </summary>
+        public static string Hour {
+            get {
+                return ResourceManager.GetString("Hour", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to hours.
+        /// </summary>
+        public static string Hours {
+            get {
+                return ResourceManager.GetString("Hours", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Image.
+        /// </summary>
+        public static string Image {
+            get {
+                return ResourceManager.GetString("Image", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Images.
+        /// </summary>
+        public static string Images {
+            get {
+                return ResourceManager.GetString("Images", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid mode {0} for executing the sequence.
+        /// </summary>
+        public static string InvalidMode0ForExecutingSequence {
+            get {
+                return ResourceManager.GetString("InvalidMode0ForExecutingSequence", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to List of the GPUs used for processing.
+        /// </summary>
+        public static string ListOfGPU {
+            get {
+                return ResourceManager.GetString("ListOfGPU", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to minute.
+        /// </summary>
+        public static string Minute {
+            get {
+                return ResourceManager.GetString("Minute", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to minutes.
+        /// </summary>
+        public static string Minutes {
+            get {
+                return ResourceManager.GetString("Minutes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The deep learning engine is not licensed to run on this device. Select another device or purchase a license.
         /// </summary>
         public static string MissingLicense {
             get {
@@ -94,11 +292,20 @@ namespace Cognex.Designer.DeepLearning.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VisionPro Deep Learning is not licensed to run this tool. Select another tool or purchase the correct license.
+        ///   Looks up a localized string similar to The deep learning engine is not licensed to run this tool. Select another tool or purchase the correct license.
         /// </summary>
         public static string MissingToolLicense {
             get {
                 return ResourceManager.GetString("MissingToolLicense", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Mode.
+        /// </summary>
+        public static string Mode {
+            get {
+                return ResourceManager.GetString("Mode", resourceCulture);
             }
         }
         
@@ -130,11 +337,146 @@ namespace Cognex.Designer.DeepLearning.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Sample is null.
+        /// </summary>
+        public static string SampleIsNull {
+            get {
+                return ResourceManager.GetString("SampleIsNull", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to second.
+        /// </summary>
+        public static string Second {
+            get {
+                return ResourceManager.GetString("Second", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to seconds.
+        /// </summary>
+        public static string Seconds {
+            get {
+                return ResourceManager.GetString("Seconds", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Select a device for running inference.
         /// </summary>
         public static string SelectADeviceForRuntime {
             get {
                 return ResourceManager.GetString("SelectADeviceForRuntime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a device for training.
+        /// </summary>
+        public static string SelectADeviceForTraining {
+            get {
+                return ResourceManager.GetString("SelectADeviceForTraining", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select the working stream.
+        /// </summary>
+        public static string SelectTheWorkingStream {
+            get {
+                return ResourceManager.GetString("SelectTheWorkingStream", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Set the mode.
+        /// </summary>
+        public static string SetTheMode {
+            get {
+                return ResourceManager.GetString("SetTheMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stream.
+        /// </summary>
+        public static string Stream {
+            get {
+                return ResourceManager.GetString("Stream", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Streams.
+        /// </summary>
+        public static string Streams {
+            get {
+                return ResourceManager.GetString("Streams", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Streams Selection.
+        /// </summary>
+        public static string StreamsSelection {
+            get {
+                return ResourceManager.GetString("StreamsSelection", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Tag is read only.
+        /// </summary>
+        public static string TagIsReadOnly {
+            get {
+                return ResourceManager.GetString("TagIsReadOnly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The mode cannot be changed while updating views.
+        /// </summary>
+        public static string TheModeCannotBeChangedWhileUpdatingViews {
+            get {
+                return ResourceManager.GetString("TheModeCannotBeChangedWhileUpdatingViews", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The sub task&apos;s {0} property cannot be set to {1}.
+        /// </summary>
+        public static string TheSubTasks0PropertyCannotBeSetTo1 {
+            get {
+                return ResourceManager.GetString("TheSubTasks0PropertyCannotBeSetTo1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Training Device.
+        /// </summary>
+        public static string TrainingDevice {
+            get {
+                return ResourceManager.GetString("TrainingDevice", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Training Images.
+        /// </summary>
+        public static string TrainingImages {
+            get {
+                return ResourceManager.GetString("TrainingImages", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating view on image .
+        /// </summary>
+        public static string UpdatingViewOnImage {
+            get {
+                return ResourceManager.GetString("UpdatingViewOnImage", resourceCulture);
             }
         }
     }

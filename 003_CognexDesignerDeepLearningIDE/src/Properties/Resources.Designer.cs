@@ -60,6 +60,33 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Adding a new stream, please wait....
+        /// </summary>
+        public static string AddingNewStreamPleaseWait {
+            get {
+                return ResourceManager.GetString("AddingNewStreamPleaseWait", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cloning the stream, please wait....
+        /// </summary>
+        public static string CloningStreamPleaseWait {
+            get {
+                return ResourceManager.GetString("CloningStreamPleaseWait", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cloning the workspace....
+        /// </summary>
+        public static string CloningWorkspace {
+            get {
+                return ResourceManager.GetString("CloningWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Close.
         /// </summary>
         public static string Close {
@@ -74,6 +101,15 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         public static string DeepLearning {
             get {
                 return ResourceManager.GetString("DeepLearning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Editor of a deep learning block.
+        /// </summary>
+        public static string DeepLearningBlockEditor {
+            get {
+                return ResourceManager.GetString("DeepLearningBlockEditor", resourceCulture);
             }
         }
         
@@ -96,6 +132,24 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Deep Learning Editor.
+        /// </summary>
+        public static string DlEditor {
+            get {
+                return ResourceManager.GetString("DlEditor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit Database.
+        /// </summary>
+        public static string EditDatabase {
+            get {
+                return ResourceManager.GetString("EditDatabase", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Offline documentation was not found.
         /// </summary>
         public static string ErrorDocumentationNotFound {
@@ -110,6 +164,132 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         public static string ErrorDocumentationNotFoundCaption {
             get {
                 return ResourceManager.GetString("ErrorDocumentationNotFoundCaption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Estimating.
+        /// </summary>
+        public static string Estimating {
+            get {
+                return ResourceManager.GetString("Estimating", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Exit.
+        /// </summary>
+        public static string Exit {
+            get {
+                return ResourceManager.GetString("Exit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Expert Mode.
+        /// </summary>
+        public static string ExpertMode {
+            get {
+                return ResourceManager.GetString("ExpertMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Exporting the runtime workspace....
+        /// </summary>
+        public static string ExportingRuntimeWorkspace {
+            get {
+                return ResourceManager.GetString("ExportingRuntimeWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Exporting the workspace....
+        /// </summary>
+        public static string ExportingWorkspace {
+            get {
+                return ResourceManager.GetString("ExportingWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export Runtime Workspace.
+        /// </summary>
+        public static string ExportRuntimeWorkspace {
+            get {
+                return ResourceManager.GetString("ExportRuntimeWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Export Workspace.
+        /// </summary>
+        public static string ExportWorkspace {
+            get {
+                return ResourceManager.GetString("ExportWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  imported successfully..
+        /// </summary>
+        public static string ImportedSuccessfully {
+            get {
+                return ResourceManager.GetString("ImportedSuccessfully", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import failed.
+        /// </summary>
+        public static string ImportFailed {
+            get {
+                return ResourceManager.GetString("ImportFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Importing the workspace....
+        /// </summary>
+        public static string ImportingWorkspace {
+            get {
+                return ResourceManager.GetString("ImportingWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import succeeded.
+        /// </summary>
+        public static string ImportSucceeded {
+            get {
+                return ResourceManager.GetString("ImportSucceeded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Workspace.
+        /// </summary>
+        public static string ImportWorkspace {
+            get {
+                return ResourceManager.GetString("ImportWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Interrupting the running deep learning tools....
+        /// </summary>
+        public static string InterruptingRunningViDiTools {
+            get {
+                return ResourceManager.GetString("InterruptingRunningViDiTools", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to When checked, the tools show all their parameters.
+        /// </summary>
+        public static string IsExpertModeToolTip {
+            get {
+                return ResourceManager.GetString("IsExpertModeToolTip", resourceCulture);
             }
         }
         
@@ -132,6 +312,24 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to New Feature Graphics.
+        /// </summary>
+        public static string NewFeatureGraphics {
+            get {
+                return ResourceManager.GetString("NewFeatureGraphics", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to When checked, the new feature graphics are shown.
+        /// </summary>
+        public static string NewFeatureGraphicsTooltip {
+            get {
+                return ResourceManager.GetString("NewFeatureGraphicsTooltip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Not Found.
         /// </summary>
         public static string NotFound {
@@ -141,7 +339,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPro DL Offline Documentation....
+        ///   Looks up a localized string similar to Deep Learning Offline Documentation....
         /// </summary>
         public static string OfflineDocumentation {
             get {
@@ -150,7 +348,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Opens the offline VPro Deep Learning documentation.
+        ///   Looks up a localized string similar to Opens the offline deep learning documentation.
         /// </summary>
         public static string OfflineDocumentationToolTip {
             get {
@@ -177,11 +375,29 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Processing {0}.
+        /// </summary>
+        public static string Processing0 {
+            get {
+                return ResourceManager.GetString("Processing0", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Properties.
         /// </summary>
         public static string Properties {
             get {
                 return ResourceManager.GetString("Properties", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Removing the stream, please wait....
+        /// </summary>
+        public static string RemovingStreamPleaseWait {
+            get {
+                return ResourceManager.GetString("RemovingStreamPleaseWait", resourceCulture);
             }
         }
         
@@ -204,11 +420,74 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to  exported successfully..
+        /// </summary>
+        public static string RuntimeWorkspaceCorrectlyExported {
+            get {
+                return ResourceManager.GetString("RuntimeWorkspaceCorrectlyExported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Runtime workspace export failed.
+        /// </summary>
+        public static string RuntimeWorkspaceExportFailed {
+            get {
+                return ResourceManager.GetString("RuntimeWorkspaceExportFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Runtime workspace export succeeded.
+        /// </summary>
+        public static string RuntimeWorkspaceExportSucceeded {
+            get {
+                return ResourceManager.GetString("RuntimeWorkspaceExportSucceeded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Server Address.
+        /// </summary>
+        public static string ServerAddress {
+            get {
+                return ResourceManager.GetString("ServerAddress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Status.
         /// </summary>
         public static string Status {
             get {
                 return ResourceManager.GetString("Status", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The stream name cannot be blank.
+        /// </summary>
+        public static string StreamNameCannotBeBlank {
+            get {
+                return ResourceManager.GetString("StreamNameCannotBeBlank", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The deep learning block has not been trained.
+        /// </summary>
+        public static string TheDeepDearningBlockHasNotBeenTrained {
+            get {
+                return ResourceManager.GetString("TheDeepDearningBlockHasNotBeenTrained", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Training {0}.
+        /// </summary>
+        public static string Training0 {
+            get {
+                return ResourceManager.GetString("Training0", resourceCulture);
             }
         }
         
@@ -231,11 +510,56 @@ namespace Cognex.Designer.DeepLearning.IDE.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPro ML Workspace.
+        ///   Looks up a localized string similar to Unavailable GPU.
+        /// </summary>
+        public static string UnavailableGPU {
+            get {
+                return ResourceManager.GetString("UnavailableGPU", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deep Learning Runtime Workspace.
         /// </summary>
         public static string ViDiRuntimeWorkspace {
             get {
                 return ResourceManager.GetString("ViDiRuntimeWorkspace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deep Learning Workspace Archive.
+        /// </summary>
+        public static string ViDiWorkspaceArchive {
+            get {
+                return ResourceManager.GetString("ViDiWorkspaceArchive", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  exported successfully..
+        /// </summary>
+        public static string WorkspaceArchiveCorrectlyExported {
+            get {
+                return ResourceManager.GetString("WorkspaceArchiveCorrectlyExported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Workspace archive export failed.
+        /// </summary>
+        public static string WorkspaceArchiveExportFailed {
+            get {
+                return ResourceManager.GetString("WorkspaceArchiveExportFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Workspace archive export succeeded.
+        /// </summary>
+        public static string WorkspaceArchiveExportSucceeded {
+            get {
+                return ResourceManager.GetString("WorkspaceArchiveExportSucceeded", resourceCulture);
             }
         }
         

@@ -48,6 +48,15 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to All Files.
+        /// </summary>
+        internal static string AllFiles {
+            get {
+                return ResourceManager.GetString("AllFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Block used to execute the deep learning runtime workspace..
         /// </summary>
         internal static string BlockUsedToExecuteDeepLearningRuntimeWorkspace {
@@ -57,11 +66,47 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Image database file.
+        /// </summary>
+        internal static string CognexImageDatabaseFile {
+            get {
+                return ResourceManager.GetString("CognexImageDatabaseFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Deep Learning Runtime.
         /// </summary>
         internal static string DeepLearningRuntimeBlock {
             get {
                 return ResourceManager.GetString("DeepLearningRuntimeBlock", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deployment.
+        /// </summary>
+        internal static string Deployment {
+            get {
+                return ResourceManager.GetString("Deployment", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deployment failed: the workspace is not ready..
+        /// </summary>
+        internal static string DeploymentFailedWorkspaceIsNotReady {
+            get {
+                return ResourceManager.GetString("DeploymentFailedWorkspaceIsNotReady", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deploy Training Workspace.
+        /// </summary>
+        internal static string DeployTrainingWorkspace {
+            get {
+                return ResourceManager.GetString("DeployTrainingWorkspace", resourceCulture);
             }
         }
         
@@ -93,6 +138,24 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Height.
+        /// </summary>
+        internal static string Height {
+            get {
+                return ResourceManager.GetString("Height", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Images.
+        /// </summary>
+        internal static string Images {
+            get {
+                return ResourceManager.GetString("Images", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to No workspace has been assigned to the block..
         /// </summary>
         internal static string NoRuntimeWorkspaceAssignedToBlock {
@@ -111,6 +174,24 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to PanX.
+        /// </summary>
+        internal static string PanX {
+            get {
+                return ResourceManager.GetString("PanX", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to PanY.
+        /// </summary>
+        internal static string PanY {
+            get {
+                return ResourceManager.GetString("PanY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Record.
         /// </summary>
         internal static string Record {
@@ -120,11 +201,29 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Sets if the training workspace should be deployed with the runtime workspace.
+        /// </summary>
+        internal static string SetsIfTheTrainingWorkspaceShouldBeDeployedWithThe {
+            get {
+                return ResourceManager.GetString("SetsIfTheTrainingWorkspaceShouldBeDeployedWithThe", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Tag is read only.
         /// </summary>
         internal static string TagIsReadOnly {
             get {
                 return ResourceManager.GetString("TagIsReadOnly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Width.
+        /// </summary>
+        internal static string Width {
+            get {
+                return ResourceManager.GetString("Width", resourceCulture);
             }
         }
     }

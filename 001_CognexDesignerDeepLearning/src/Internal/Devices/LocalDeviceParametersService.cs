@@ -127,6 +127,28 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
         /// </summary>
         internal ulong OptimizedGpuMemoryBytes => ViDiDesignerCommandLineOptions.OptimizedGpuMemoryBytes;
 
+        /// <summary>
+        /// Whether the local training device connects at all.
+        /// </summary>
+        public bool ConnectLocalTrainingDevice => ViDiDesignerCommandLineOptions.LocalTraining.Value;
+
+        /// <summary>
+        /// Folder of the local training workspaces; by default one under the user's local application data.
+        /// </summary>
+        public Uri WorkspacesPath => new Uri(ViDiDesignerCommandLineOptions.WorkspacesDirectory.Value
+            ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DeepLearning", "Workspaces"));
+
+        /// <summary>
+        /// GPUs for training as given: indices such as "0,1", or "-1" or "CPU" for none.
+        /// </summary>
+        public string GpuDisplayString => ViDiDesignerCommandLineOptions.GpuDevices.Value;
+
+        public ViDi2.GpuMode GpuMode => ViDiDesignerCommandLineOptions.GpuMode.Value;
+
+        public System.Collections.Generic.IEnumerable<int> GpuList => ViDi2.Helper.ToDeviceList(GpuDisplayString);
+
+        public bool ActivateDebugLogs => ViDiDesignerCommandLineOptions.DebugLogging.Value;
+
         protected override string GetServiceName()
         {
             return _service_name;

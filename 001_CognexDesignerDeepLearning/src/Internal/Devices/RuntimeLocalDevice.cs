@@ -113,7 +113,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
                     LibraryAccess libraryAccess = new LibraryAccess();
                     // Control is assigned before the GPU memory step, so the device counts as
                     // connected even if that step returns early.
-                    control = new Control(libraryAccess, GpuMode.Optimal, null, false, CudaLoadMode.Static);
+                    control = new Control(libraryAccess, ViDi2.GpuMode.Optimal, null, false, ViDi2.CudaLoadMode.Static);
 
                     // The override only applies when enabled; otherwise the workspace's own GPU
                     // memory setting is used.

@@ -3,9 +3,10 @@ using Cognex.Designer.DeepLearning.Internal.Devices;
 namespace Cognex.Designer.DeepLearning.Internal.Interfaces
 {
     /// <summary>
-    /// Provides a reference to a <see cref="IRuntimeDevice"/>
+    /// Provides a reference to a <see cref="IRuntimeDevice"/>: it follows the runtime device through
+    /// connect, disconnect and rename events.
     /// </summary>
-    internal interface IRuntimeDeviceReferenceService
+    public interface IRuntimeDeviceReferenceService
     {
         /// <summary>
         /// Returns a reference to the <see cref="IRuntimeDevice"/>

@@ -1,0 +1,49 @@
+// The start: does the host's part for the plug-in (its services, loading and initializing the plug-in, creating the
+// deep-learning service and the components the host creates) and prints what each step gave.
+using System;
+using System.IO;
+using System.Reflection;
+using Cognex.Designer.Core.Internal;
+using Cognex.Designer.DeepLearning;
+using Cognex.Designer.DeepLearning.Internal.Devices;
+
+namespace Start
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var projectFolder = Path.Combine(Path.GetTempPath(), "deep-learning-start");
+            Directory.CreateDirectory(projectFolder);
+            var host = new HostApplication(projectFolder);
+            Console.WriteLine("Host services ready, project folder " + host.ProjectSource.ProjectPath.LocalPath);
+
+            foreach (var line in host.LoadPlugins(typeof(DeepLearningService).Assembly))
+                Console.WriteLine("Initialization " + line);
+
+            Step("LocalDeviceParametersService", () =>
+            {
+                var parameters = host.CreateService<LocalDeviceParametersService>();
+                parameters.StartNewProject();
+                return "GPU mode " + parameters.GpuMode + ", GPUs '" + parameters.GpuDisplayString + "', workspaces " + parameters.WorkspacesPath.LocalPath;
+            });
+            Step("DeepLearningService", () => "registered as " + host.CreateService<DeepLearningService>().Handle.Name);
+            Step("RuntimeLocalDevice", () => host.AddDevice(HostApplication.Create<RuntimeLocalDevice>(), "LocalRuntime").Handle.Name);
+            Step("TrainingLocalDevice", () => host.AddDevice(HostApplication.Create<TrainingLocalDevice>(), "LocalTraining").Handle.Name);
+            return 0;
+        }
+
+        private static void Step(string name, Func<string> step)
+        {
+            try
+            {
+                Console.WriteLine(name + ": " + step());
+            }
+            catch (Exception e)
+            {
+                var inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+                Console.WriteLine(name + ": refused (" + inner.GetType().Name + ": " + inner.Message + ")");
+            }
+        }
+    }
+}
