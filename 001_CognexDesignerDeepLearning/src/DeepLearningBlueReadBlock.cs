@@ -330,12 +330,11 @@ namespace Cognex.Designer.DeepLearning
       {
         var toolValue = _cachedThreshold;
 
-        // Unlike the other getters this one returns the cache even with a tool loaded, so it shows
-        // the value last set through this property.
+        // A loaded tool overrides the cache.
         if (Tool != null)
         {
           var toolParams = Tool.Parameters as IBlueToolParameters;
-          toolValue = _cachedThreshold;
+          toolValue = toolParams.Threshold;
         }
 
         return toolValue;

@@ -324,7 +324,7 @@ namespace Cognex.Designer.DeepLearning
                 // the new name.
                 if (uiDispatcher != null)
                 {
-                    uiDispatcher.Invoke(() => { changeStream.Invoke(); });
+                    uiDispatcher.Invoke((Delegate)changeStream);
                 }
                 else
                 {
@@ -636,10 +636,10 @@ namespace Cognex.Designer.DeepLearning
                 {
                     if (this._externalMode != value)
                     {
+                        // External and internal mode are set together; when the InternalMode checks
+                        // throw, Mode keeps its value.
+                        this.InternalMode = value;
                         this._externalMode = value;
-                        // External and internal mode are set together. If the InternalMode checks
-                        // throw, _externalMode has already taken the new value.
-                        this.InternalMode = this._externalMode;
                         this.OnPropertyChanged(nameof(Mode));
                         this.GetProperty(nameof(Mode)).Value = this._externalMode;
                     }

@@ -242,11 +242,11 @@ namespace Cognex.Designer.DeepLearning.VisionPro
             {
                 result = new DeepLearningVisionProBlueBlock();
             }
-            else if (type == ToolType.Red)
+            else if (type == ToolType.RedCheck)
             {
                 result = new DeepLearningVisionProRedBlock();
             }
-            else if (type == ToolType.Green)
+            else if (type == ToolType.GreenLocalize)
             {
                 result = new DeepLearningVisionProGreenBlock();
             }
