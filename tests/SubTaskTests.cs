@@ -89,6 +89,12 @@ namespace DeepLearning.Tests
                 stored.CalibrationTransform.MapPoint(1, 1, out var x, out var y);
                 Assert.Equal(new[] { 7.0, 9.0 }, new[] { x, y });
 
+                // The calibrations are saved with the sub task and read back.
+                var copy = (DeepLearningVisionProSubTask)ProjectContentFactories.CreateInstance(ObjectSerialization.Deserialize<Cognex.Designer.Core.ProjectContent>(
+                    ObjectSerialization.Serialize(ProjectContentFactories.ToContent(subTask, null, true))));
+                copy.Calibrations.Single().GetCalibrationOrDefault(subTask.AddedFilename).CalibrationTransform.MapPoint(1, 1, out x, out y);
+                Assert.Equal(new[] { 7.0, 9.0 }, new[] { x, y });
+
                 // The database image comes back as the input with its calibrated space.
                 subTask.Inputs[DeepLearningSubTaskBase.ImagePinName].Value = null;
                 subTask.ChangeInputImageFromDatabase(subTask.AddedFilename);

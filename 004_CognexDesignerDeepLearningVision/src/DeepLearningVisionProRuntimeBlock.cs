@@ -142,8 +142,8 @@ namespace Cognex.Designer.DeepLearning.VisionPro
 
     /// <summary>
     /// Chooses the record type from the tool type; the default enum value yields null and any
-    /// unlisted type throws. Locator records always include the heatmap, the other heatmap tools
-    /// follow CreateHeatmapImage.
+    /// unlisted type throws. Classifier and locator records have no heatmap, the other heatmap
+    /// tools follow CreateHeatmapImage.
     /// </summary>
     protected virtual Record CreateToolRecord(ViDi2.ITool tool)
     {
@@ -151,11 +151,11 @@ namespace Cognex.Designer.DeepLearning.VisionPro
       switch (tool.Type)
       {
         case ToolType.Classifier:
-          toolRecord = new BlueToolRecord(Sample.Markings[tool.Name] as IBlueMarking, Image, tool.Name + " Record");
+          toolRecord = new GreenToolRecord(Sample.Markings[tool.Name] as IGreenMarking, Image, tool.Name + " Record");
           break;
 
         case ToolType.FailClassifier:
-          toolRecord = new BlueToolRecord(Sample.Markings[tool.Name] as IBlueMarking, Image, tool.Name + " Record");
+          toolRecord = new GreenToolRecord(Sample.Markings[tool.Name] as IGreenMarking, Image, tool.Name + " Record");
           break;
 
         case ToolType.AnomalyDetection:
@@ -164,11 +164,8 @@ namespace Cognex.Designer.DeepLearning.VisionPro
           break;
 
         case ToolType.Locator:
-          toolRecord = new GreenToolRecord(Sample.Markings[tool.Name] as IGreenMarking, Image, tool.Name + " Record", true);
-          break;
-
         case ToolType.LocatorWithHeatmap:
-          toolRecord = new GreenToolRecord(Sample.Markings[tool.Name] as IGreenMarking, Image, tool.Name + " Record", CreateHeatmapImage);
+          toolRecord = new BlueToolRecord(Sample.Markings[tool.Name] as IBlueMarking, Image, tool.Name + " Record");
           break;
 
         case ToolType.Segmenter:

@@ -87,6 +87,25 @@ namespace Cognex.Designer.Core.Internal
             return subTask;
         }
 
+        /// <summary>Adds a block to the project outside any sub task.</summary>
+        public T AddBlock<T>(T block, string name) where T : Sequences.Block
+        {
+            block.Name = name;
+            block.Adding();
+            Host.Register.RegisterComponent(block, name, null);
+            block.HostCompleteLoading();
+            block.HostRegisterComplete();
+            block.Added();
+            return block;
+        }
+
+        public void RemoveBlock(Sequences.Block block)
+        {
+            ((INotifyProjectComponent)block).Removing();
+            Host.Register.UnregisterComponent(block);
+            ((INotifyProjectComponent)block).Removed();
+        }
+
         public void RemoveSubTask(SubTask subTask)
         {
             ((INotifyProjectComponent)subTask).Removing();
