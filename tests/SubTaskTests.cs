@@ -23,6 +23,8 @@ namespace DeepLearning.Tests
                 Assert.Contains(subTask, host.Service.DlSubTasks);
                 var workspaceName = subTask.WorkspaceName;
                 TestHost.AddBlock<DeepLearningVisionProGreenBlock>(subTask, "Classify");
+                var otherRuntime = host.App.AddDevice(new TestRuntimeDevice(), "OtherRuntime");
+                subTask.RuntimeDeviceName = otherRuntime.Handle.Name;
                 subTask.SaveWorkspace();
                 var saved = ObjectSerialization.Serialize(ProjectContentFactories.ToContent(subTask, null, true));
 
@@ -34,6 +36,7 @@ namespace DeepLearning.Tests
                 // Undoing the removal brings the sub task back from its saved content, with its workspace and tools.
                 var restored = host.App.AddSubTask((DeepLearningVisionProSubTask)ProjectContentFactories.CreateInstance(ObjectSerialization.Deserialize<Cognex.Designer.Core.ProjectContent>(saved)), "Task");
                 Assert.Equal(workspaceName, restored.WorkspaceName);
+                Assert.Same(otherRuntime, restored.RuntimeDevice);
                 Assert.Equal(new[] { "Classify" }, restored.TrainingStream.Tools.Descendants.Select(t => t.Name));
 
                 // A saved workspace is there for a new control on the same folder.

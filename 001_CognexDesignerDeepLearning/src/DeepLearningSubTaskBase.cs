@@ -943,7 +943,7 @@ namespace Cognex.Designer.DeepLearning
             if (devices.Length > 0)
             {
                 ICustomProperty prop = this._propertyHash["TrainingDeviceName"] as ICustomProperty;
-                if (prop != null)
+                if (prop != null && string.IsNullOrEmpty(this.TrainingDeviceName))
                 {
                     //NOTE: This is what we want to set it to if the user has not already set it.
                     prop.Value = devices[0].Handle.Name;
@@ -954,7 +954,7 @@ namespace Cognex.Designer.DeepLearning
             if (runtimeDevices.Length > 0)
             {
                 ICustomProperty prop = this._propertyHash["RuntimeDeviceName"] as ICustomProperty;
-                if (prop != null)
+                if (prop != null && string.IsNullOrEmpty(this.RuntimeDeviceName))
                 {
                     //NOTE: This is what we want to set it to if the user has not already set it.
                     prop.Value = runtimeDevices[0].Handle.Name;
