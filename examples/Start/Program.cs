@@ -6,6 +6,10 @@ using System.Reflection;
 using Cognex.Designer.Core.Internal;
 using Cognex.Designer.DeepLearning;
 using Cognex.Designer.DeepLearning.Internal.Devices;
+using Cognex.Designer.DeepLearning.VisionPro;
+using Cognex.Designer.VisionPro;
+using Cognex.Designer.VisionPro.Interfaces;
+using Cognex.ServiceLocator;
 
 namespace Start
 {
@@ -18,7 +22,11 @@ namespace Start
             var host = new HostApplication(projectFolder);
             Console.WriteLine("Host services ready, project folder " + host.ProjectSource.ProjectPath.LocalPath);
 
-            foreach (var line in host.LoadPlugins(typeof(DeepLearningService).Assembly))
+            var deployment = new DeploymentService(projectFolder);
+            Locator.Current.Register<IDeploymentService>(deployment);
+            Locator.Current.Register<IDeploymentStatus>(deployment);
+
+            foreach (var line in host.LoadPlugins(typeof(DeepLearningService).Assembly, typeof(DeepLearningVisionProSubTask).Assembly))
                 Console.WriteLine("Initialization " + line);
 
             Step("LocalDeviceParametersService", () =>
@@ -30,6 +38,11 @@ namespace Start
             Step("DeepLearningService", () => "registered as " + host.CreateService<DeepLearningService>().Handle.Name);
             Step("RuntimeLocalDevice", () => host.AddDevice(HostApplication.Create<RuntimeLocalDevice>(), "LocalRuntime").Handle.Name);
             Step("TrainingLocalDevice", () => host.AddDevice(HostApplication.Create<TrainingLocalDevice>(), "LocalTraining").Handle.Name);
+            Step("DeepLearningVisionProSubTask", () =>
+            {
+                var subTask = host.AddSubTask(HostApplication.Create<DeepLearningVisionProSubTask>(), "DeepLearning");
+                return subTask.Handle.Name + ", mode " + subTask.Mode + ", training device " + (subTask.TrainingDevice?.Handle.Name ?? "none") + ", workspace " + (subTask.TrainingWorkspace != null ? "open" : "none");
+            });
             return 0;
         }
 
