@@ -87,6 +87,7 @@ namespace ViDi2
         double SamplingDensity { get; set; }
         int SamplingIterations { get; set; }
         bool SimpleRegions { get; set; }
+        bool Supervised { get; set; }
     }
 
     public interface IGreenToolParameters : IToolParameters
@@ -111,6 +112,7 @@ namespace ViDi2
         public double SamplingDensity = 1.0;
         public int SamplingIterations = 1;
         public bool SimpleRegions;
+        public bool Supervised;
         public double Threshold = 0.5;
         public double Precision = 1.0;
 
@@ -155,6 +157,7 @@ namespace ViDi2
         public string RegionFilter { get => Values.RegionFilter; set => Set(ref Values.RegionFilter, value, nameof(RegionFilter)); }
         public int SamplingIterations { get => Values.SamplingIterations; set => Set(ref Values.SamplingIterations, value, nameof(SamplingIterations)); }
         public bool SimpleRegions { get => Values.SimpleRegions; set => Set(ref Values.SimpleRegions, value, nameof(SimpleRegions)); }
+        public bool Supervised { get => Values.Supervised; set => Set(ref Values.Supervised, value, nameof(Supervised)); }
     }
 
     internal sealed class GreenParameters : ToolParameters, IGreenToolParameters { }

@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ViDi.NET;
 using Cognex.Designer.DeepLearning.Controls.ViewModels.Tools;
-using Cognex.vProDL.UIExtensions.StatusBar;
 
 namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
 {

@@ -17,6 +17,7 @@ using IDatabase = ViDi2.Training.IDatabase;
 namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
 {
     using Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar;
+    using ServiceLocator = ViDi2.Common.Utilities.ServiceLocator;
 
     /// <summary>
     /// View model for one deep-learning tool's status bar and workspace panels, built either from a
@@ -172,12 +173,14 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
             // Derived classes replace this with a tool-specific info item after the base
             // constructor returns.
             InfoItem = new StatusBarInfoBaseViewModel(this, database);
+            ToolSpecificItems.Add(new StatusBarImagesIndicatorViewModel(this, database));
 
             if (Tool != null)
             {
                 SharedItems.Add(CreateImportItem());
                 SharedItems.Add(CreateExportItem());
                 SharedItems.Add(CreateResetItem());
+                ToolSpecificItems.Add(new StatusBarTrainingIndicatorViewModel(this, Tool));
 
                 // UpdateParametersItem stays null when there is no tool.
                 UpdateParametersItem = new ToolStatusBarItemViewModel(this) {

@@ -21,6 +21,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
             }
 
             InfoItem = new StatusBarGreenInfoViewModel(this);
+            ToolSpecificItems.Add(new StatusBarTagsIndicatorViewModel(this, (ViDi2.Training.IGreenTool)model.TrainingTool));
         }
     }
 }

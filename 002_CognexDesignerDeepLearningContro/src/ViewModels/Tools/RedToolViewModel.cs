@@ -20,6 +20,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
             }
 
             InfoItem = new StatusBarRedInfoViewModel(this);
+            ToolSpecificItems.Add(new StatusBarSupervisedIndicatorViewModel(this, (ViDi2.Training.IRedTool)model.TrainingTool));
         }
     }
 }
