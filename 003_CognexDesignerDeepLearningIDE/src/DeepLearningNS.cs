@@ -27,7 +27,6 @@ using Cognex.Designer.Editor.Modes;
 using Cognex.Designer.Sequences;
 using Cognex.ServiceLocator;
 using Cognex.Designer.Devices;
-using Cognex.Designer.Scripting.Language;
 using Cognex.Designer.Sequences.IDE.Internal.Controls;
 using Cognex.Designer.DeepLearning;
 using Cognex.Designer.DeepLearning.Controls;
@@ -39,6 +38,7 @@ using Cognex.Designer.DeepLearning.IDE.Internal.Actions;
 using ViDi2;
 using ViDi2.Training;
 using ViDi2.UI;
+using Exception = System.Exception;
 
 namespace Cognex.Designer.DeepLearning.IDE
 {

@@ -3,7 +3,6 @@ using System.Composition;
 using Cognex.Designer.Core.Internal.TypeLoader;
 using Cognex.Designer.DeepLearning.Internal;
 using Cognex.Designer.DeepLearning.IDE.Properties;
-using Cognex.Designer.DeepLearning.Internal;
 using Cognex.Designer.Editor.Modes;
 using Cognex.Designer.IDE.Documents;
 using Cognex.Designer.UI.Utils;

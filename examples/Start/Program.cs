@@ -2,11 +2,16 @@
 // deep-learning service and the components the host creates) and prints what each step gave.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Cognex.Designer.Core.Internal;
 using Cognex.Designer.DeepLearning;
+using Cognex.Designer.DeepLearning.IDE.Internal.Actions;
+using Cognex.Designer.DeepLearning.IDE.VisionPro.Internal.Document;
 using Cognex.Designer.DeepLearning.Internal.Devices;
 using Cognex.Designer.DeepLearning.VisionPro;
+using Cognex.Designer.IDE.Documents;
+using Cognex.Designer.Sequences.IDE.Internal.Controls;
 using Cognex.Designer.VisionPro;
 using Cognex.Designer.VisionPro.Interfaces;
 using Cognex.ServiceLocator;
@@ -29,6 +34,13 @@ namespace Start
             foreach (var line in host.LoadPlugins(typeof(DeepLearningService).Assembly, typeof(DeepLearningVisionProSubTask).Assembly))
                 Console.WriteLine("Initialization " + line);
 
+            // The IDE: its services, then the parts of its own assemblies and of the plug-in's IDE assemblies.
+            var ide = new IdeApplication();
+            var ideParts = new[] { typeof(DocumentEditor).Assembly, typeof(SequenceEditor).Assembly, typeof(TrainingWorkspaceActions).Assembly, typeof(DeepLearningRecordDocumentProvider).Assembly };
+            foreach (var line in ide.Compose(new[] { typeof(DeepLearningService).Assembly, typeof(DeepLearningVisionProSubTask).Assembly }.Concat(ideParts).ToArray()))
+                Console.WriteLine("IDE composition: " + line);
+            Step("Initialization of the IDE parts", () => string.Join(", ", host.LoadPlugins(ideParts[2], ideParts[3])));
+
             Step("LocalDeviceParametersService", () =>
             {
                 var parameters = host.CreateService<LocalDeviceParametersService>();
@@ -43,6 +55,8 @@ namespace Start
                 var subTask = host.AddSubTask(HostApplication.Create<DeepLearningVisionProSubTask>(), "DeepLearning");
                 return subTask.Handle.Name + ", mode " + subTask.Mode + ", training device " + (subTask.TrainingDevice?.Handle.Name ?? "none") + ", workspace " + (subTask.TrainingWorkspace != null ? "open" : "none");
             });
+            Step("IDE context menu of the sub task", () => string.Join(", ", ide.ContextMenu(Host.Register.GetComponent("DeepLearning")).Select(e => e.Key + (e.Value ? "" : " (disabled)"))));
+            Step("IDE shutdown", () => ide.Shutdown() ? "done" : "cancelled");
             return 0;
         }
 

@@ -45,7 +45,7 @@ namespace Cognex.Designer.Core.Internal
         public IList<string> LoadPlugins(params Assembly[] assemblies)
         {
             var results = new List<string>();
-            foreach (var type in assemblies.SelectMany(a => a.GetTypes()).Where(t => !t.IsAbstract && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null))
+            foreach (var type in assemblies.SelectMany(LoadableTypes).Where(t => !t.IsAbstract && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null))
             {
                 if (typeof(TypeConverter).IsAssignableFrom(type))
                     PinValueConverters.Add((TypeConverter)Activator.CreateInstance(type, true));
@@ -53,6 +53,33 @@ namespace Cognex.Designer.Core.Internal
                     results.Add(type.FullName + ": " + ((IInitialization)Activator.CreateInstance(type, true)).Initialize());
             }
             return results;
+        }
+
+        /// <summary>The types of a plug-in assembly that load here: a type whose WPF base (or member type) is missing does not.</summary>
+        public static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+            return types.Where(t =>
+            {
+                try
+                {
+                    const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+                    // Asking whether the type is assignable to another makes the runtime load its fields' types.
+                    return t.GetFields(all) != null && t.GetMethods(all) != null && t.GetProperties(all) != null && !typeof(Missing).IsAssignableFrom(t);
+                }
+                catch (Exception e) when (e is TypeLoadException || e is System.IO.FileNotFoundException)
+                {
+                    return false;
+                }
+            }).ToArray();
         }
 
         /// <summary>Creates a project service, registers it under its service name and in the locator.</summary>

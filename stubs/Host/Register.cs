@@ -10,6 +10,9 @@ namespace Cognex.Designer.Core.Internal
     {
         T[] FindComponents<T>();
         object GetComponent(string name);
+        IApplicationComponent GetComponent(IntPtr ptr);
+        event EventHandler<ComponentEventArgs> ComponentAdded;
+        event EventHandler<ComponentEventArgs> ComponentRemoving;
         void RegisterComponent(object component, string name, IApplicationComponent owner);
     }
 
@@ -46,10 +49,10 @@ namespace Cognex.Designer.Core.Internal
                 return _components.FirstOrDefault(c => c.Key.Name == name).Value;
         }
 
-        public object GetComponent(IntPtr ptr)
+        public IApplicationComponent GetComponent(IntPtr ptr)
         {
             lock (_components)
-                return _components.FirstOrDefault(c => c.Key.Ptr == ptr).Value;
+                return _components.FirstOrDefault(c => c.Key.Ptr == ptr).Value as IApplicationComponent;
         }
 
         public void RegisterComponent(object component, string name, IApplicationComponent owner)
@@ -158,10 +161,11 @@ namespace Cognex.Designer.Core.ObjectModel.Internal
                 _types[name] = type;
         }
 
+        /// <summary>The type of a data-type name, or of a project content's type id.</summary>
         public static Type TypeFromName(string name)
         {
             lock (_types)
-                return _types.TryGetValue(name, out var type) ? type : null;
+                return _types.TryGetValue(name, out var type) ? type : Type.GetType(name);
         }
     }
 }

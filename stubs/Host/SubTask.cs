@@ -88,11 +88,14 @@ namespace Cognex.Designer.Sequences.Internal
         }
     }
 
+    /// <summary>What the host's sequence editor edits.</summary>
+    public abstract class Sequence { }
+
     /// <summary>
     /// A sequence of blocks. Execute runs ExecutionBegin, then each block once its upstream blocks ran (values copied
     /// along the links; a failing block is marked Error and the others go on), then ExecutionEnd.
     /// </summary>
-    public abstract class SubTask : IBlock, IApplicationComponent, IHandleOwner, IProjectComponentContainer, IExportable, IInternalObjectAccess, INotifyPropertyChanged
+    public abstract class SubTask : Sequence, IBlock, IApplicationComponent, IHandleOwner, IProjectComponentContainer, IExportable, IInternalObjectAccess, INotifyPropertyChanged
     {
         private readonly List<IProjectComponent> _children = new List<IProjectComponent>();
         private string _name;
@@ -103,7 +106,8 @@ namespace Cognex.Designer.Sequences.Internal
         public PinCollection Outputs { get; } = new PinCollection();
         public double OffsetX { get; set; }
         public double OffsetY { get; set; }
-        public IEnumerable<IProjectComponent> ChildComponents => _children.ToArray();
+        /// <summary>The children as they are when enumerated (a query over it sees later additions and removals).</summary>
+        public IEnumerable<IProjectComponent> ChildComponents => CurrentChildren();
         public SubTask Instance => this;
         public ComponentHandle Handle { get; private set; }
         ComponentHandle IHandleOwner.Handle { get => Handle; set => Handle = value; }
@@ -260,6 +264,12 @@ namespace Cognex.Designer.Sequences.Internal
                 blocks.Remove(ready);
             }
             return order;
+        }
+
+        private IEnumerable<IProjectComponent> CurrentChildren()
+        {
+            foreach (var child in _children.ToArray())
+                yield return child;
         }
 
         private string UniqueChildName(string root)

@@ -8,10 +8,10 @@ using Cognex.Designer.Core;
 using Cognex.Designer.DeepLearning;
 using Cognex.Designer.Editor;
 using Cognex.Designer.IDE.Internal;
-using Cognex.Designer.IDE.Internal.Export;
 using Cognex.Designer.Sequences.IDE.Internal.Actions;
 using ViDi2;
 using ViDi2.Training;
+using IControl = ViDi2.Training.IControl;
 using Cognex.Designer.Core.ObjectModel.Internal;
 using Cognex.Designer.Devices.Internal;
 

@@ -43,6 +43,14 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
         public bool Initialize()
         {
             RegisterDeviceDrivers();
+
+            if (!ViDi2.Common.Utilities.ServiceLocator.IsInitialized)
+            {
+                ViDi2.UI.ViDiSuiteServiceLocator.Initialize();
+            }
+
+            // The tool view models ask the engine's locator for the viewer of a database.
+            ViDi2.Common.Utilities.ServiceLocator.Instance.Register<ViDi2.Training.UI.ViewModels.IViewerViewModelFactory>(() => new Controls.ViewModels.Viewer.ViewerViewModelFactory());
             return true;
         }
 

@@ -114,7 +114,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
                 }
                 else
                 {
-                    MessageBoxHelper.ShowError(Resources.WorkspaceArchiveExportFailed, Resources.WorkspaceArchiveExportFailed + " " + exception.Message);
+                    MessageBoxHelper.ShowError(Resources.WorkspaceArchiveExportFailed + " " + exception.Message, Resources.WorkspaceArchiveExportFailed);
                 }
             }
         }
@@ -153,7 +153,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
                 }
                 else
                 {
-                    MessageBoxHelper.ShowError(Resources.RuntimeWorkspaceExportFailed, Resources.RuntimeWorkspaceExportFailed + " " + exception.Message);
+                    MessageBoxHelper.ShowError(Resources.RuntimeWorkspaceExportFailed + " " + exception.Message, Resources.RuntimeWorkspaceExportFailed);
                 }
             }
         }

@@ -29,7 +29,6 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Document
     private bool _isModified;
     private bool _isSaving;
 
-    private List<Handle> _previousNameHandlers;
     private Scripting.Internal.IScriptDefinition _currentDefinition;
 
     private ViDi2.Training.IStream _trainingStream;

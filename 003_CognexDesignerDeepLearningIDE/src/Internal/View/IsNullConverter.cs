@@ -35,7 +35,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            throw new InvalidOperationException(nameof(IsNullConverter) + $" can only be used {BindingMode.OneWay}.");
+            throw new InvalidOperationException(nameof(IsNotNullConverter) + $" can only be used {BindingMode.OneWay}.");
         }
     }
 }
@@ -66,7 +66,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View
 
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            throw new InvalidOperationException(nameof(IsNullConverter) + $" can only be used {BindingMode.OneWay}.");
+            throw new InvalidOperationException(nameof(IsNotLastStreamConverter) + $" can only be used {BindingMode.OneWay}.");
         }
     }
 }

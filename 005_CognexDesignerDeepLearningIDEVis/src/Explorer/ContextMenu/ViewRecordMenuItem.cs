@@ -1,6 +1,5 @@
 using System.Composition;
 using Cognex.Designer.Core;
-using Cognex.Designer.Core.Internal.Designer;
 using Cognex.Designer.Core.Internal.TypeLoader;
 using Cognex.Designer.Editor.Modes;
 using Cognex.Designer.IDE.Documents;
@@ -11,7 +10,6 @@ using Cognex.Designer.DeepLearning.IDE.VisionPro.Internal.Document;
 using Cognex.Designer.DeepLearning.IDE.VisionPro.Properties;
 using Cognex.Designer.DeepLearning.VisionPro;
 using Cognex.ServiceLocator;
-using ViDi.NET;
 
 namespace Cognex.Designer.DeepLearning.IDE.VisionPro.Internal.Explorer.ContextMenu
 {

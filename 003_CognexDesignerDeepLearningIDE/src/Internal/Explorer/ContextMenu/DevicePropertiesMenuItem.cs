@@ -29,12 +29,12 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer.ContextMenu
         /// <summary>
         /// No submenu and no extra metadata for this entry.
         /// </summary>
-        public IEnumerable<IBaseNodeContextMenuEntry> GetSubItems(IBaseNode[] selectedNodes)
+        public override IEnumerable<IBaseNodeContextMenuEntry> GetSubItems(IBaseNode[] selectedNodes)
         {
             return null;
         }
 
-        public ContextMenuEntryMetadata GetInternalMetaData(IBaseNode[] selectedNodes)
+        public override ContextMenuEntryMetadata GetInternalMetaData(IBaseNode[] selectedNodes)
         {
             return null;
         }
@@ -43,7 +43,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer.ContextMenu
         /// Visible only for exactly one selected node whose subject is a DeviceStatusMonitor around
         /// an ILocalDevice. No selection or several selected nodes hide it.
         /// </summary>
-        public bool IsVisible(IBaseNode[] selectedNodes)
+        public override bool IsVisible(IBaseNode[] selectedNodes)
         {
             if (selectedNodes.Count() != 1)
                 return false;
@@ -55,7 +55,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer.ContextMenu
             return deviceStatusMonitor.Device is ILocalDevice;
         }
 
-        public void Execute(IBaseNode[] selectedNodes)
+        public override void Execute(IBaseNode[] selectedNodes)
         {
             // The window does not use the selected node; it edits the shared
             // LocalDeviceParametersService.

@@ -8,10 +8,6 @@ using Cognex.Designer.IDE.Explorer.ContextMenu;
 using Cognex.Designer.IDE.Explorer.Internal.MenuItems;
 using Cognex.Designer.UI.Utils;
 using ViDi2.Common.Utilities;
-using ViDi2.Common.Utilities.ErrorHandling;
-using ViDi2.Common.Utilities.ErrorHandling.Interfaces;
-using ViDi2.Common.Utilities.Logging;
-using ViDi2.Common.Utilities.Logging.Interfaces;
 using ViDi2.Training;
 using ViDi2.Training.UI;
 using ViDi2.UI.ViewModels;
@@ -50,9 +46,8 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer.ContextMenu
 
     protected override bool InternalGetIsVisible(object subject)
     {
-      // Hidden for the subject of the current document; CurrentDocument is dereferenced directly,
-      // so this assumes a document is open.
-      return subject is DeepLearningSubTaskBase && !(_documentManager.CurrentDocument.Subject == subject);
+      // Hidden for the subject of the current document, when a document is open.
+      return subject is DeepLearningSubTaskBase && !(_documentManager.CurrentDocument?.Subject == subject);
     }
 
     protected override bool InternalGetIsEnabled(object subject)

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Cognex.Designer.Core.ObjectModel;
 using Cognex.Designer.DeepLearning;
 using Cognex.Designer.Editor.Modes;
-using Cognex.Designer.Sequences.Actions;
 using Cognex.Designer.UI.Utils;
 using Cognex.Designer.Devices;
 using Cognex.Designer.DeepLearning.IDE.Properties;

@@ -46,15 +46,15 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View.ViewModel
 
         private void DoChangeMode()
         {
-            // Steps to the next enum value, wrapping to the first, and skips Invalid; e.g. with
-            // Invalid, Add, Run, Record the order from Record is Invalid, then Add.
+            // Steps to the next enum value, wrapping to the first, and skips Invalid and Tweaking
+            // (which only the sub task itself enters); e.g. from Record the next mode is Train.
             List<DeepLearningMode> modes = ((DeepLearningMode[])Enum.GetValues(typeof(DeepLearningMode))).ToList();
             int index = modes.IndexOf(Model.Mode);
             DeepLearningMode newMode;
             do
             {
                  newMode = index == (modes.Count - 1) ? modes[0] : modes[++index];
-            } while (newMode == DeepLearningMode.Invalid);
+            } while (newMode == DeepLearningMode.Invalid || newMode == DeepLearningMode.Tweaking);
 
             Model.Mode = newMode;
         }

@@ -10,7 +10,6 @@ using Cognex.Designer.DeepLearning.IDE.Internal.Actions;
 using Cognex.Designer.DeepLearning.IDE.Internal.Document;
 using Cognex.Designer.IDE.Documents;
 using Cognex.ServiceLocator;
-using Cognex.Designer.Sequences.Actions;
 using Cognex.Designer.DeepLearning.IDE.Properties;
 using Cognex.Designer.Devices;
 

@@ -5,15 +5,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Cognex.Designer.DeepLearning.IDE.Internal.View.ReadOnly;
 using Cognex.Designer.Editor.Modes;
 using Cognex.Designer.Sequences;
 using ViDi2;
-using Cognex.Designer.DeepLearning.IDE.Internal.Helper;
 using Cognex.Designer.DeepLearning.IDE.Properties;
-using ViDi2.Train;
-using Cognex.Designer.DeepLearning.Feature;
-using Cognex.Designer.DeepLearning.Feature.Producer;
 using Cognex.ServiceLocator;
 
 namespace Cognex.Designer.DeepLearning.IDE.Internal.View.ViewModel

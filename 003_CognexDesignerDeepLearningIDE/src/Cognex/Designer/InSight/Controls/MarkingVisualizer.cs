@@ -10,6 +10,7 @@ using Cognex.Designer.UI.Utils;
 using ViDi2;
 using ViDi2.UI;
 using ViDi2.Training;
+using Size = System.Windows.Size;
 using Cognex.Designer.Core.ObjectModel.Internal;
 
 namespace Cognex.Designer.InSight.Controls
