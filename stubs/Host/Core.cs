@@ -168,15 +168,10 @@ namespace Cognex.Designer.Core
         private void OnDisconnected(object sender, EventArgs e) => Disconnected?.Invoke(this, e);
     }
 
-    /// <summary>The host's system log; the stand-in keeps the lines and traces them.</summary>
+    /// <summary>The host's system log; the stand-in traces its lines.</summary>
     public static class SystemLog
     {
-        public static List<string> Lines { get; } = new List<string>();
-        public static void Write(string message)
-        {
-            lock (Lines) Lines.Add(message);
-            System.Diagnostics.Trace.WriteLine(message);
-        }
+        public static void Write(string message) => System.Diagnostics.Trace.WriteLine(message);
     }
 
     public enum ApplicationLayer { ApplicationService, Hardware }
