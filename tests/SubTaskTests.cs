@@ -25,7 +25,10 @@ namespace DeepLearning.Tests
                 TestHost.AddBlock<DeepLearningVisionProGreenBlock>(subTask, "Classify");
                 var otherRuntime = host.App.AddDevice(new TestRuntimeDevice(), "OtherRuntime");
                 subTask.RuntimeDeviceName = otherRuntime.Handle.Name;
-                subTask.SaveWorkspace();
+                subTask.Mode = DeepLearningMode.Record;
+                subTask.Inputs[DeepLearningSubTaskBase.ImagePinName].Value = TestHost.HalfBright();
+                subTask.Execute();
+                host.App.Save();
                 var saved = ObjectSerialization.Serialize(ProjectContentFactories.ToContent(subTask, null, true));
 
                 host.App.RemoveSubTask(subTask);
@@ -37,13 +40,19 @@ namespace DeepLearning.Tests
                 var restored = host.App.AddSubTask((DeepLearningVisionProSubTask)ProjectContentFactories.CreateInstance(ObjectSerialization.Deserialize<Cognex.Designer.Core.ProjectContent>(saved)), "Task");
                 Assert.Equal(workspaceName, restored.WorkspaceName);
                 Assert.Same(otherRuntime, restored.RuntimeDevice);
+                // The device pickers show the saved devices.
+                Assert.Equal(new object[] { host.Training.Handle.Name, otherRuntime.Handle.Name }, new[] { restored.GetProperty("TrainingDeviceName").Value, restored.GetProperty("RuntimeDeviceName").Value });
                 Assert.Equal(new[] { "Classify" }, restored.TrainingStream.Tools.Descendants.Select(t => t.Name));
 
-                // A saved workspace is there for a new control on the same folder.
-                restored.SaveWorkspace();
+                // Saving the project leaves the workspace, its image and its tool for a new control on the same folder.
+                host.App.Save();
                 host.Training.Disconnect();
                 host.Training.Connect();
-                Assert.Contains(workspaceName, host.Training.Control.Workspaces.Names);
+                var reloaded = host.Training.Control.Workspaces[workspaceName];
+                reloaded.Open();
+                var stream = (ViDi2.Training.IStream)reloaded.Streams[DeepLearningSubTaskBase.DefaultStreamName];
+                Assert.Equal(new[] { "Classify" }, stream.Tools.Descendants.Select(t => t.Name));
+                Assert.Single(stream.Database.List());
             }
         }
 

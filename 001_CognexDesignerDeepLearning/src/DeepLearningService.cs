@@ -21,7 +21,7 @@ namespace Cognex.Designer.DeepLearning
         public DeepLearningService(IProjectSource projectSource, IProjectOverrideConfiguration projectOverrideConfiguration)
             : base(projectSource, projectOverrideConfiguration)
         {
-            // Saving a project is the trigger that makes superseded workspace files get deleted.
+            // Saving a project saves the sub tasks' training workspaces and makes superseded workspace files get deleted.
             projectSource.ProjectChanged += ProjectSourceOnProjectChanged;
         }
 
@@ -33,6 +33,7 @@ namespace Cognex.Designer.DeepLearning
                 // still cleaned up.
                 DlRuntimeBlocks.AsParallel().ForAll(b => b.OnSave());
                 RemovedDlRuntimeBlocks.AsParallel().ForAll(b => b.OnSave());
+                DlSubTasks.ForEach(s => s.SaveWorkspace());
             }
         }
 

@@ -943,10 +943,10 @@ namespace Cognex.Designer.DeepLearning
             if (devices.Length > 0)
             {
                 ICustomProperty prop = this._propertyHash["TrainingDeviceName"] as ICustomProperty;
-                if (prop != null && string.IsNullOrEmpty(this.TrainingDeviceName))
+                if (prop != null)
                 {
                     //NOTE: This is what we want to set it to if the user has not already set it.
-                    prop.Value = devices[0].Handle.Name;
+                    prop.Value = string.IsNullOrEmpty(this.TrainingDeviceName) ? devices[0].Handle.Name : this.TrainingDeviceName;
                 }
             }
 
@@ -954,10 +954,10 @@ namespace Cognex.Designer.DeepLearning
             if (runtimeDevices.Length > 0)
             {
                 ICustomProperty prop = this._propertyHash["RuntimeDeviceName"] as ICustomProperty;
-                if (prop != null && string.IsNullOrEmpty(this.RuntimeDeviceName))
+                if (prop != null)
                 {
                     //NOTE: This is what we want to set it to if the user has not already set it.
-                    prop.Value = runtimeDevices[0].Handle.Name;
+                    prop.Value = string.IsNullOrEmpty(this.RuntimeDeviceName) ? runtimeDevices[0].Handle.Name : this.RuntimeDeviceName;
                 }
             }
 
