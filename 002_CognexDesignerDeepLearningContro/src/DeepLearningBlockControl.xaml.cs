@@ -7,6 +7,7 @@ using Microsoft.Win32;
 using ViDi2;
 using ViDi2.Training;
 using ViDi2.Training.UI;
+using ViDi2.UI;
 
 namespace Cognex.Designer.DeepLearning.Controls
 {
@@ -105,9 +106,17 @@ namespace Cognex.Designer.DeepLearning.Controls
             var dialog = new OpenFileDialog { Title = Properties.Resources.ImportTool };
             if (dialog.ShowDialog() == true)
             {
-                using (var stream = File.OpenRead(dialog.FileName))
+                // A file the engine refuses ends in the engine's error message box, not at the dispatcher.
+                try
                 {
-                    ViewModel.Tool.Import(stream);
+                    using (var stream = File.OpenRead(dialog.FileName))
+                    {
+                        ViewModel.Tool.Import(stream);
+                    }
+                }
+                catch (System.Exception ex)
+                {
+                    ViDi2.Common.Utilities.ServiceLocator.Instance.GetNewInstance<IErrorMessageBoxService>().Show(ex.Message, ex.GetType().Name);
                 }
             }
         }
