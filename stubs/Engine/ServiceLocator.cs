@@ -1,4 +1,4 @@
-// Stand-in for the engine library: its service locator (factories per type; shared or new instances).
+// Stand-in for the engine library: its service locator (factories per type; shared or new instances), in which the engine UI's file dialog and error message box are registered.
 using System;
 using System.Collections.Generic;
 
@@ -82,7 +82,16 @@ namespace ViDi2.UI
 {
     public static class ViDiSuiteServiceLocator
     {
-        /// <summary>Creates the engine's service locator (once) and so sets ServiceLocator.IsInitialized.</summary>
-        public static void Initialize() => Common.Utilities.ServiceLocator.Initialize();
+        /// <summary>
+        /// Creates the engine's service locator (once) and so sets ServiceLocator.IsInitialized; the engine UI's
+        /// file dialog and error message box are registered in it then.
+        /// </summary>
+        public static void Initialize()
+        {
+            if (Common.Utilities.ServiceLocator.IsInitialized) return;
+            Common.Utilities.ServiceLocator.Initialize();
+            Common.Utilities.ServiceLocator.Instance.Register<IOpenFileDialog>(() => new OpenFileDialogService());
+            Common.Utilities.ServiceLocator.Instance.Register<IErrorMessageBoxService>(() => new ErrorMessageBoxService());
+        }
     }
 }

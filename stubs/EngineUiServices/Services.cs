@@ -1,4 +1,4 @@
-// Stand-in for the engine UI library's services: file dialog, busy and error services, the expert-mode and feature-graphics states and their change messages.
+// Stand-in for the engine UI library's services: file dialog and error message box (on WinForms), busy service, the expert-mode and feature-graphics states and their change messages.
 namespace ViDi2.UI
 {
     public interface IOpenFileDialog
@@ -16,6 +16,21 @@ namespace ViDi2.UI
     public interface IErrorMessageBoxService
     {
         void Show(string message, string caption);
+    }
+
+    /// <summary>The engine UI's file dialog: the WinForms open-file dialog.</summary>
+    public sealed class OpenFileDialogService : IOpenFileDialog
+    {
+        private readonly System.Windows.Forms.OpenFileDialog _dialog = new System.Windows.Forms.OpenFileDialog();
+        public string Filter { get => _dialog.Filter; set => _dialog.Filter = value; }
+        public string FileName { get => _dialog.FileName; set => _dialog.FileName = value; }
+        public System.Windows.Forms.DialogResult ShowDialog() => _dialog.ShowDialog();
+    }
+
+    /// <summary>The engine UI's error message box: a WinForms message box.</summary>
+    public sealed class ErrorMessageBoxService : IErrorMessageBoxService
+    {
+        public void Show(string message, string caption) => System.Windows.Forms.MessageBox.Show(message, caption);
     }
 }
 namespace ViDi2.UI.ViewModels
