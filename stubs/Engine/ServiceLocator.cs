@@ -17,9 +17,13 @@ namespace ViDi2.Common.Utilities
         /// <summary>Null until the suite's locator is initialized.</summary>
         public static ServiceLocator Instance { get; private set; }
 
+        /// <summary>Creates the locator once, with the engine UI's file dialog and error message box registered.</summary>
         internal static void Initialize()
         {
-            if (Instance == null) Instance = new ServiceLocator();
+            if (Instance != null) return;
+            Instance = new ServiceLocator();
+            Instance.Register<UI.IOpenFileDialog>(() => new UI.OpenFileDialogService());
+            Instance.Register<UI.IErrorMessageBoxService>(() => new UI.ErrorMessageBoxService());
         }
 
         /// <summary>Registers (or replaces) the factory of <typeparamref name="T"/>; a shared instance made earlier is dropped.</summary>
@@ -82,16 +86,7 @@ namespace ViDi2.UI
 {
     public static class ViDiSuiteServiceLocator
     {
-        /// <summary>
-        /// Creates the engine's service locator (once) and so sets ServiceLocator.IsInitialized; the engine UI's
-        /// file dialog and error message box are registered in it then.
-        /// </summary>
-        public static void Initialize()
-        {
-            if (Common.Utilities.ServiceLocator.IsInitialized) return;
-            Common.Utilities.ServiceLocator.Initialize();
-            Common.Utilities.ServiceLocator.Instance.Register<IOpenFileDialog>(() => new OpenFileDialogService());
-            Common.Utilities.ServiceLocator.Instance.Register<IErrorMessageBoxService>(() => new ErrorMessageBoxService());
-        }
+        /// <summary>Creates the engine's service locator (once) and so sets ServiceLocator.IsInitialized.</summary>
+        public static void Initialize() => Common.Utilities.ServiceLocator.Initialize();
     }
 }
