@@ -1,4 +1,5 @@
 using System.Linq;
+using Cognex.Designer.Core.Internal.Serialization;
 using Cognex.Designer.DeepLearning;
 using Cognex.Designer.DeepLearning.VisionPro;
 using Cognex.VisionPro;
@@ -70,6 +71,11 @@ namespace DeepLearning.Tests
                 ((ViDi2.IBlueToolParameters)read.Tool.Parameters).Threshold = 0.6;
                 Assert.Equal(0.6, read.Threshold);
 
+                // Parameters loaded while a block has no tool reach the tool it gets when added.
+                var loaded = (DeepLearningVisionProRedBlock)ProjectContentFactories.CreateInstance(ProjectContentFactories.ToContent(new DeepLearningVisionProRedBlock { Name = "Loaded", SamplingIterations = 3 }, null, true));
+                subTask.AddChild(loaded);
+                Assert.Equal(3, ((ViDi2.IRedToolParameters)loaded.Tool.Parameters).SamplingIterations);
+
                 classify.ShowScorePin = true;
                 classify.MaxViews = 3;
                 Assert.Equal(new[] { "View00Score", "View01Score", "View02Score" }, classify.Outputs.Select(p => p.Key).Where(k => k.EndsWith("Score")));
@@ -82,7 +88,7 @@ namespace DeepLearning.Tests
                 locate.Name = "Find";
                 Assert.Equal("Find", locate.TrainingTool.Name);
                 subTask.RemoveChild(classify);
-                Assert.Equal(new[] { "Analyze", "Find", "Read" }, subTask.TrainingStream.Tools.Select(t => t.Name).OrderBy(n => n));
+                Assert.Equal(new[] { "Analyze", "Find", "Loaded", "Read" }, subTask.TrainingStream.Tools.Select(t => t.Name).OrderBy(n => n));
             }
         }
     }

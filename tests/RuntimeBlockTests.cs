@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Cognex.Designer.Core.Internal.Serialization;
 using Cognex.Designer.DeepLearning;
 using Cognex.Designer.DeepLearning.VisionPro;
 using Cognex.VisionPro;
@@ -51,6 +52,13 @@ namespace DeepLearning.Tests
                 Assert.All(record.SubRecords, r => Assert.NotEqual(0, r.SubRecords.Count));
 
                 host.App.Save();
+
+                // A project loaded while the runtime device is disconnected keeps the block's workspace.
+                host.Runtime.Disconnect();
+                var loaded = host.App.AddBlock((DeepLearningVisionProRuntimeBlock)ProjectContentFactories.CreateInstance(ProjectContentFactories.ToContent(block, null, true)), "Loaded");
+                Assert.Equal(first, loaded.WorkspaceName);
+                host.Runtime.Connect();
+
                 var second = block.UploadRuntimeWorkspace(exported);
                 var secondFile = Path.Combine(Path.GetDirectoryName(firstFile), second + ".vrws");
                 host.App.Save();

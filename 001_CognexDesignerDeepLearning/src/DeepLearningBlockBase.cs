@@ -385,11 +385,11 @@ namespace Cognex.Designer.DeepLearning
 
         public void InitializeTool()
         {
-            // When the training stream is null, tool is null, and the import below throws if
-            // serialized bytes exist.
+            // When the training stream is null, tool is null, and the serialized bytes are kept
+            // for a later call.
             Training.ITool tool = TrainingStream?.Tools.Add(Name, ToolType);
 
-            if (ToolSerialization.SerializedTool != null)
+            if (tool != null && ToolSerialization.SerializedTool != null)
             {
                 using (MemoryStream memStream = new MemoryStream(ToolSerialization.SerializedTool))
                 {

@@ -25,6 +25,7 @@ namespace Cognex.Designer.DeepLearning
         private double _cachedPrecision;
         private double _cachedSamplingDensity;
         private double _cachedThreshold;
+        private bool _hasCachedParameters;
 
         /// <summary>
         /// Entry i publishes the count for view i; the list length follows MaxViews while the pin
@@ -41,6 +42,21 @@ namespace Cognex.Designer.DeepLearning
             ShowFeatureGraphics = true;
             ShowMatchGraphics = true;
             ShowRegionGraphics = true;
+        }
+
+        /// <summary>
+        /// Parameters set or loaded before the tool existed are copied into it once it does.
+        /// </summary>
+        protected override void CompleteLoading()
+        {
+            base.CompleteLoading();
+
+            if (Tool != null && _hasCachedParameters)
+            {
+                Precision = _cachedPrecision;
+                SamplingDensity = _cachedSamplingDensity;
+                Threshold = _cachedThreshold;
+            }
         }
 
         /// <summary>
@@ -209,6 +225,7 @@ namespace Cognex.Designer.DeepLearning
                 else
                 {
                     this._cachedPrecision = value;
+                    _hasCachedParameters = true;
                     OnPropertyChanged("Precision");
                 }
             }
@@ -241,6 +258,7 @@ namespace Cognex.Designer.DeepLearning
                 else
                 {
                     this._cachedSamplingDensity = value;
+                    _hasCachedParameters = true;
                     OnPropertyChanged("SamplingDensity");
                 }
             }
@@ -273,6 +291,7 @@ namespace Cognex.Designer.DeepLearning
                 else
                 {
                     this._cachedThreshold = value;
+                    _hasCachedParameters = true;
                     OnPropertyChanged("Threshold");
                 }
             }

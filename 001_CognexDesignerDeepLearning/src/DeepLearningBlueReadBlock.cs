@@ -30,6 +30,7 @@ namespace Cognex.Designer.DeepLearning
     private double _cachedPrecision;
     private double _cachedSamplingDensity;
     private double _cachedThreshold;
+    private bool _hasCachedParameters;
 
     /// <summary>
     /// Initialize a new DeepLearningBlueReadBlock.
@@ -68,6 +69,21 @@ namespace Cognex.Designer.DeepLearning
       {
         using (var fs = new FileStream(fullpath, FileMode.Open, FileAccess.Read))
           ToolSerialization.SerializedTool = fs.ToArray();
+      }
+    }
+
+    /// <summary>
+    /// Parameters set or loaded before the tool existed are copied into it once it does.
+    /// </summary>
+    protected override void CompleteLoading()
+    {
+      base.CompleteLoading();
+
+      if (Tool != null && _hasCachedParameters)
+      {
+        Precision = _cachedPrecision;
+        SamplingDensity = _cachedSamplingDensity;
+        Threshold = _cachedThreshold;
       }
     }
 
@@ -271,9 +287,9 @@ namespace Cognex.Designer.DeepLearning
         }
         else
         {
-          // Kept only in the cache until a tool exists; nothing in this class pushes it into the
-          // tool later.
+          // Kept only in the cache until a tool exists; CompleteLoading copies it into the tool.
           _cachedPrecision = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("Precision");
         }
       }
@@ -314,6 +330,7 @@ namespace Cognex.Designer.DeepLearning
         else
         {
           _cachedSamplingDensity = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("SamplingDensity");
         }
       }
@@ -355,6 +372,7 @@ namespace Cognex.Designer.DeepLearning
         else
         {
           _cachedThreshold = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("Threshold");
         }
       }

@@ -29,6 +29,7 @@ namespace Cognex.Designer.DeepLearning
     //cashed properties to avoid tool null refernces in initinalization phase
     private double _cachedSamplingDensity;
     private double _cachedThreshold;
+    private bool _hasCachedParameters;
 
     /// <summary>
     /// Initialize a new DeepLearningGreenBlock.
@@ -40,6 +41,20 @@ namespace Cognex.Designer.DeepLearning
       ShowScorePin = true;
       ShowBestTagPin = true;
       ShowRegionGraphics = true;
+    }
+
+    /// <summary>
+    /// Parameters set or loaded before the tool existed are copied into it once it does.
+    /// </summary>
+    protected override void CompleteLoading()
+    {
+      base.CompleteLoading();
+
+      if (Tool != null && _hasCachedParameters)
+      {
+        SamplingDensity = _cachedSamplingDensity;
+        Threshold = _cachedThreshold;
+      }
     }
 
     #region block property
@@ -226,6 +241,7 @@ namespace Cognex.Designer.DeepLearning
         {
           // Without a tool the value lives only in the cache and each set notifies.
           _cachedSamplingDensity = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("SamplingDensity");
         }
       }
@@ -267,6 +283,7 @@ namespace Cognex.Designer.DeepLearning
         else
         {
           _cachedThreshold = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("Threshold");
         }
       }

@@ -31,6 +31,7 @@ namespace Cognex.Designer.DeepLearning
     private double _cachedSamplingDensity;
     private int _cachedSamplingIterations;
     private bool _cachedSimpleRegions;
+    private bool _hasCachedParameters;
 
     /// <summary>
     /// Initialize a new DeepLearningRedBlock.
@@ -46,11 +47,19 @@ namespace Cognex.Designer.DeepLearning
     }
 
     /// <summary>
-    /// Overrides only to call the base; it adds no loading steps.
+    /// Parameters set or loaded before the tool existed are copied into it once it does.
     /// </summary>
     protected override void CompleteLoading()
     {
       base.CompleteLoading();
+
+      if (Tool != null && _hasCachedParameters)
+      {
+        RegionFilter = _cachedRegionFilter;
+        SamplingDensity = _cachedSamplingDensity;
+        SamplingIterations = _cachedSamplingIterations;
+        SimpleRegions = _cachedSimpleRegions;
+      }
     }
 
     #region block property
@@ -237,9 +246,9 @@ namespace Cognex.Designer.DeepLearning
         }
         else
         {
-          // Without a tool only the cache is updated; this class does not copy it into a tool
-          // later.
+          // Without a tool only the cache is updated; CompleteLoading copies it into the tool.
           _cachedRegionFilter = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("RegionFilter");
         }
       }
@@ -280,6 +289,7 @@ namespace Cognex.Designer.DeepLearning
         else
         {
           _cachedSamplingDensity = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("SamplingDensity");
         }
       }
@@ -322,6 +332,7 @@ namespace Cognex.Designer.DeepLearning
         else
         {
           _cachedSamplingIterations = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("SamplingIterations");
         }
       }
@@ -364,6 +375,7 @@ namespace Cognex.Designer.DeepLearning
         else
         {
           _cachedSimpleRegions = value;
+          _hasCachedParameters = true;
           OnPropertyChanged("SimpleRegions");
         }
       }

@@ -101,6 +101,7 @@ namespace Cognex.Designer.DeepLearning
 
                     // Need to dispose the image if working with a new ws
                     Sample?.Dispose();
+                    Sample = null;
                     // This removes the previous workspace from the device control; it does not
                     // delete its file.
                     RemoveWorkspaceFromList(wsTemp);
@@ -289,9 +290,9 @@ namespace Cognex.Designer.DeepLearning
         protected internal virtual void SetWorkspaceUsingWorkspaceName()
         {
             // An already loaded workspace is preferred; otherwise the runtime file in the project
-            // folder is loaded if it exists, else Workspace becomes null.
+            // folder is loaded if it exists and a device is connected, else Workspace becomes null.
             IWorkspace ws = DoesWorkspaceExist(WorkspaceName) ? GetWorkspaceFromList(WorkspaceName) : null;
-            if (ws == null && ServiceLocator.Instance.GetExistingInstance<IProvideFileOperations>().DoesFileExist(WorkspaceFilesManager.GetRuntimeWorkspacePath(WorkspaceName)))
+            if (ws == null && Control != null && ServiceLocator.Instance.GetExistingInstance<IProvideFileOperations>().DoesFileExist(WorkspaceFilesManager.GetRuntimeWorkspacePath(WorkspaceName)))
             {
                 ws = AddWorkspaceToList(WorkspaceName, WorkspaceFilesManager.GetRuntimeWorkspacePath(WorkspaceName));
             }

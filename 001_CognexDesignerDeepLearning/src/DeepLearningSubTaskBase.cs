@@ -814,11 +814,12 @@ namespace Cognex.Designer.DeepLearning
                 double offsetY = 500.0;
                 if (blocks.Any())
                 {
-                    // New inputs blocks are placed from the existing blocks' OffsetX values. For
-                    // offsets 200 and 1000, offsetX = max(200-300, 0) = 0 and offsetY = max(600,
-                    // 500) = 600. With no blocks, both are 500.
+                    // New inputs blocks are placed 300 left of the leftmost block, at the blocks'
+                    // average OffsetY. For OffsetX 200 and 1000 and OffsetY 600, offsetX =
+                    // max(200-300, 0) = 0 and offsetY = max(600, 500) = 600. With no blocks, both
+                    // are 500.
                     offsetX = Math.Max(blocks.Min(p => (p as IBlock).OffsetX) - 300.0, 0);
-                    offsetY = Math.Max(blocks.Average(p => (p as IBlock).OffsetX), 500.0);
+                    offsetY = Math.Max(blocks.Average(p => (p as IBlock).OffsetY), 500.0);
                 }
 
                 result = SequenceService.CreateBlock(typeof(DeepLearningInputsBlock), this, offsetX, offsetY, "DeepLearningInputs") as InputsBlock;

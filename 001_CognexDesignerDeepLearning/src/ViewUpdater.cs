@@ -57,8 +57,8 @@ namespace Cognex.Designer.DeepLearning
                     if (eta == TimeSpan.MaxValue)
                         return Resources.EstimatingTimeRemaining;
                     var strLeft = Resources._01Remaining;
-                    if (eta.Hours > 0)
-                        return string.Format(strLeft, eta.Hours, eta.Hours != 1 ? Resources.Hours : Resources.Hour);
+                    if (eta.TotalHours >= 1)
+                        return string.Format(strLeft, (int)eta.TotalHours, (int)eta.TotalHours != 1 ? Resources.Hours : Resources.Hour);
                     if (eta.Minutes > 0)
                         return string.Format(strLeft, eta.Minutes, eta.Minutes != 1 ? Resources.Minutes : Resources.Minute);
                     return string.Format(strLeft, eta.Seconds, eta.Seconds != 1 ? Resources.Seconds : Resources.Second);

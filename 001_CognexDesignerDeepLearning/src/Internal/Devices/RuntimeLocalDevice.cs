@@ -135,8 +135,11 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
                 }
                 catch (ViDi2.Exception e)
                 {
-                    // Keeps the engine error visible through Status before rethrowing.
+                    // Keeps the engine error visible through Status before rethrowing; the failed
+                    // control is dropped so a later connect retries.
                     _status = e.Message ?? "";
+                    control?.Dispose();
+                    control = null;
                     throw e;
                 }
             }

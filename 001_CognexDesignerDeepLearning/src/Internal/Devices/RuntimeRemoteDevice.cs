@@ -38,8 +38,8 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
 
         protected override void InternalConnect()
         {
-            // The HTTP control and its monitor handlers are created only once. Later reconnects
-            // reuse them, so the handlers are never attached twice.
+            // The HTTP control and its monitor handlers are created only once a connect succeeds.
+            // Later reconnects reuse them, so the handlers are never attached twice.
             if (control == null)
             {
                 // A server timeout marks the device disconnected with a timeout status. Recovery
@@ -59,7 +59,17 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
                 };
 
                 control = new HttpControl(WpfImage.Factory);
-                ((control as IRemoteControl)).Connect(ServerAddress);
+                try
+                {
+                    ((control as IRemoteControl)).Connect(ServerAddress);
+                }
+                catch
+                {
+                    // The failed control is dropped, so a later connect creates and connects a new one.
+                    control.Dispose();
+                    control = null;
+                    throw;
+                }
 
                 ((control as IRemoteControl)).ConnectionMonitor.ServerTimedOut += handler;
                 ((control as IRemoteControl)).ConnectionMonitor.ServerConnectionRecovered += restoreHandler;

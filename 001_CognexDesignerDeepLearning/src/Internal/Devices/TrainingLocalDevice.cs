@@ -119,7 +119,9 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
             {
                _status = ex.Message;
                // Status keeps the message so the device view can show why connecting failed before
-               // the exception propagates.
+               // the exception propagates; the failed control is dropped so a later connect retries.
+               control?.Dispose();
+               control = null;
                throw ex;
             }
          }

@@ -118,8 +118,9 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
             catch (Exception ex)
             {
                _status = ex.Message;
-               // On failure the control may already be assigned, so a later connect skips creating
-               // it again.
+               // The failed control is dropped, so a later connect creates and connects a new one.
+               control?.Dispose();
+               control = null;
                throw ex;
             }
          }
