@@ -102,14 +102,13 @@ namespace Cognex.Designer.InSight.Controls
             if (marking != null)
             {
                 toolName = marking.ToolName;
-                // Assumes the current document's subject is a DeepLearningSubTaskBase; any other
-                // subject gives a null subTask here.
+                // Any current document subject other than a DeepLearningSubTaskBase leaves no sample.
                 DeepLearningSubTaskBase subTask = _docManager.CurrentDocument.Subject as DeepLearningSubTaskBase;
 
                 ISampleProvider sampleProvider = null;
                 // Only the first child with a matching name is looked at, even when it provides no
                 // sample.
-                foreach (IProjectComponent component in subTask.ChildComponents)
+                foreach (IProjectComponent component in subTask?.ChildComponents ?? new IProjectComponent[0])
                 {
                     if (component.Name == marking.ToolName)
                     {
