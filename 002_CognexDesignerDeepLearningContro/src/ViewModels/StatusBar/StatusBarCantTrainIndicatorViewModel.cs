@@ -34,10 +34,10 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
         }
 
         /// <summary>
-        /// The handler is removed only on finalization; while subscribed, the database keeps this
-        /// object reachable, so the finalizer may not run until the database is collected.
+        /// The handler is removed when the tool view model is cleaned up; while subscribed, the
+        /// database keeps this object reachable.
         /// </summary>
-        ~StatusBarCantTrainIndicatorViewModel()
+        public override void Cleanup()
         {
             if (_ocrTool?.Database != null)
             {

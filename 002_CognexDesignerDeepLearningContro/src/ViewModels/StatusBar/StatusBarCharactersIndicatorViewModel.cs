@@ -32,7 +32,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
             _ocrTool.Database.Changed += DatabaseOnChanged;
         }
 
-        ~StatusBarCharactersIndicatorViewModel()
+        public override void Cleanup()
         {
             if (_ocrTool?.Database != null)
             {

@@ -33,10 +33,10 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
         }
 
         /// <summary>
-        /// The handler is removed only on finalization, so the subscription lasts as long as the
-        /// database keeps this object alive.
+        /// The handler is removed when the tool view model is cleaned up; until then the database
+        /// keeps this object alive.
         /// </summary>
-        ~StatusBarFeaturesIndicatorViewModel()
+        public override void Cleanup()
         {
             if (_blueTool?.Database != null)
             {

@@ -35,7 +35,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
             DatabaseOnChanged(null);
         }
 
-        ~StatusBarImagesIndicatorViewModel()
+        public override void Cleanup()
         {
             if (_database != null)
             {

@@ -55,7 +55,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
         {
         }
 
-        ~StatusBarInfoBaseViewModel()
+        public override void Cleanup()
         {
             if(Database != null)
             {

@@ -40,7 +40,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
             }
         }
 
-        ~StatusBarPreTrainedIndicatorViewModel()
+        public override void Cleanup()
         {
             if (_ocrTool?.Database != null)
             {

@@ -25,10 +25,10 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
         {
         }
 
-        ~StatusBarRedInfoViewModel()
+        public override void Cleanup()
         {
-            // If the constructor threw before assigning _redTool, the finalizer still runs, so
-            // null is checked.
+            base.Cleanup();
+
             if (_redTool?.Parameters != null)
             {
                 _redTool.Parameters.Changed -= ParametersOnChanged;

@@ -31,7 +31,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
             _redTool.Parameters.Changed += ParametersOnChanged;
         }
 
-        ~StatusBarSupervisedIndicatorViewModel()
+        public override void Cleanup()
         {
             if (_redTool?.Parameters != null)
             {

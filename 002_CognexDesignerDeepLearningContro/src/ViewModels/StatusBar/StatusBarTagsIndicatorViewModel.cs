@@ -31,10 +31,10 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
         }
 
         /// <summary>
-        /// The handler is removed only on finalization, so the database keeps this item alive while
-        /// it is subscribed.
+        /// The handler is removed when the tool view model is cleaned up; the database keeps this
+        /// item alive while it is subscribed.
         /// </summary>
-        ~StatusBarTagsIndicatorViewModel()
+        public override void Cleanup()
         {
             if (_greenTool?.Database != null)
             {

@@ -37,7 +37,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
 				ObservableStatus.PropertyChanged += ObservableStatusOnPropertyChanged;
 		}
 
-		~StatusBarTrainingIndicatorViewModel()
+		public override void Cleanup()
 		{
 			if (ObservableStatus != null)
 				ObservableStatus.PropertyChanged -= ObservableStatusOnPropertyChanged;

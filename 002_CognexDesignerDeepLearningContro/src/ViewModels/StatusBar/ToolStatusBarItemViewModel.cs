@@ -101,6 +101,14 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
         public bool HasToolCommand => ToolCommand != null;
 
         /// <summary>
+        /// Removes the item's event handlers; the tool view model calls it when it is cleaned up or
+        /// replaces the item.
+        /// </summary>
+        public virtual void Cleanup()
+        {
+        }
+
+        /// <summary>
         /// With no subscribers this does nothing, so the constructor's property writes can raise
         /// changes safely.
         /// </summary>

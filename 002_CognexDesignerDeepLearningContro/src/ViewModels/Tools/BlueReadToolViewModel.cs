@@ -19,6 +19,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
                 throw new ArgumentException("model");
             }
 
+            InfoItem.Cleanup();
             InfoItem = new StatusBarBlueReadInfoViewModel(this);
             ToolSpecificItems.Add(new StatusBarPreTrainedIndicatorViewModel(this, ocrTool));
             ToolSpecificItems.Add(new StatusBarCantTrainIndicatorViewModel(this, ocrTool));

@@ -19,6 +19,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
                 throw new ArgumentException("model");
             }
 
+            InfoItem.Cleanup();
             InfoItem = new StatusBarBlueInfoViewModel(this);
             ToolSpecificItems.Add(new StatusBarFeaturesIndicatorViewModel(this, blueTool));
         }

@@ -113,6 +113,16 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
             {
                 DatabaseOverviewViewModel.Cleanup();
             }
+
+            InfoItem?.Cleanup();
+
+            if (ToolSpecificItems != null)
+            {
+                foreach (var item in ToolSpecificItems)
+                {
+                    item.Cleanup();
+                }
+            }
         }
 
         public IViewerViewModel ViewerViewModel { get; }
@@ -170,8 +180,8 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
                 IsVisible = Tool != null
             };
 
-            // Derived classes replace this with a tool-specific info item after the base
-            // constructor returns.
+            // Derived classes clean this up and replace it with a tool-specific info item after the
+            // base constructor returns.
             InfoItem = new StatusBarInfoBaseViewModel(this, database);
             ToolSpecificItems.Add(new StatusBarImagesIndicatorViewModel(this, database));
 

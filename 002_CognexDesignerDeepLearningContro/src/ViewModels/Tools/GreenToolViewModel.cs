@@ -20,6 +20,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
                 throw new ArgumentException("model");
             }
 
+            InfoItem.Cleanup();
             InfoItem = new StatusBarGreenInfoViewModel(this);
             ToolSpecificItems.Add(new StatusBarTagsIndicatorViewModel(this, (ViDi2.Training.IGreenTool)model.TrainingTool));
         }

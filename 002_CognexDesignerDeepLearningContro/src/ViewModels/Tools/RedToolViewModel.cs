@@ -19,6 +19,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
                 throw new ArgumentException("model");
             }
 
+            InfoItem.Cleanup();
             InfoItem = new StatusBarRedInfoViewModel(this);
             ToolSpecificItems.Add(new StatusBarSupervisedIndicatorViewModel(this, (ViDi2.Training.IRedTool)model.TrainingTool));
         }
