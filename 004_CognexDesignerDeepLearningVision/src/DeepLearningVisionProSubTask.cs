@@ -298,10 +298,10 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                 {
                     foreach (var tag in tags)
                     {
-                        // A tag belongs to a tool block when its name starts with the block name,
-                        // so a block whose name is a prefix of another also gets that block's
-                        // tags.
-                        if (tag.Handle.Name.StartsWith(visionProToolBlock.Handle.Name))
+                        // A tag belongs to a tool block when its name starts with the block name
+                        // and a dot, so a block whose name is a prefix of another does not get
+                        // that block's tags.
+                        if (tag.Handle.Name.StartsWith(visionProToolBlock.Handle.Name + "."))
                         {
                             var tagRecord = tag.GetValue() as ICogRecord;
                             if (tagRecord != null && tag.Handle.Name.StartsWith(visionProToolBlock.Handle.Name))
