@@ -22,12 +22,12 @@ namespace Cognex.Designer.DeepLearning.Internal
         {
             // Every public type in the assembly that defines IMarking is registered by full name
             // unless the resolver already knows the short name.
-            var availableDataTypes = System.Reflection.Assembly.GetAssembly(typeof(IMarking)).GetTypes()
+            var typesToRegister = System.Reflection.Assembly.GetAssembly(typeof(IMarking)).GetTypes()
                 .Where(x => (x.IsInterface || x.IsEnum || x.IsClass) &&
                 x.IsPublic &&
                 !SystemTypeResolver.IsTypeAvailable(x.Name));
 
-            foreach (var type in availableDataTypes)
+            foreach (var type in typesToRegister)
             {
                 SystemTypeResolver.Add(type.Namespace + "." + type.Name, type);
             }

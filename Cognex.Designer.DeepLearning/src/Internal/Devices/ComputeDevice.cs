@@ -10,7 +10,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
     public abstract class ComputeDevice<T> : Device where T : IDisposable
     {
         /// <summary>
-        /// Object to wrap desinger SystemLog write method
+        /// Object to wrap designer SystemLog write method
         /// </summary>
         internal DesignerSystemLogWrapper SystemLogger { get; set; } = new DesignerSystemLogWrapper();
 
@@ -29,7 +29,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
         /// <summary>
         /// indicates if the controller/device is in a state to where the control is available
         /// </summary>
-        [SavedAttribute]
+        [Saved]
         public string Status
         {
             // Reads the backing field that connection failures overwrite, so a failed connect

@@ -62,19 +62,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
 
         public Type Type => _type;
 
-        private event EventHandler _valueChanged;
-        public event EventHandler ValueChanged
-        {
-            add
-            {
-                _valueChanged += value;
-            }
-
-            remove
-            {
-                _valueChanged -= value;
-            }
-        }
+        public event EventHandler ValueChanged;
 
         public object Value
         {
@@ -89,7 +77,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
                 if (_value != value)
                 {
                     _value = value;
-                    this._valueChanged?.Invoke(this, EventArgs.Empty);
+                    ValueChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
         }

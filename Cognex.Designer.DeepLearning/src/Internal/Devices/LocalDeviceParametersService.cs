@@ -20,7 +20,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
         /// Returned by GetServiceName; changing it changes the key the service is registered and
         /// saved under.
         /// </summary>
-        private const string _service_name = "LocalDeviceParametersService";
+        private const string ServiceName = "LocalDeviceParametersService";
 
         /// <summary>
         /// Default constructor
@@ -40,7 +40,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
         }
 
         /// <summary>
-        /// Get command-line arguments for Vi?Di project 
+        /// Get command-line arguments for ViDi project 
         /// </summary>
         /// <returns>string array with command-line arguments</returns>
         protected virtual string[] GetCommandLineArgs()
@@ -151,7 +151,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
 
         protected override string GetServiceName()
         {
-            return _service_name;
+            return ServiceName;
         }
     }
 }

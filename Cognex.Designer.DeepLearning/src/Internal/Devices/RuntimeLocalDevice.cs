@@ -13,7 +13,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
     /// Runtime Device running inside the current process.
     /// </summary>
     [TypeName("RuntimeLocalDevice"), Category(typeof(Resources), "DeepLearning"), Parameter(typeof(Resources), -97, "RuntimeLocalDevice", "AdvancedParameters", typeof(string), "RuntimeLocalDevice", "LocalDeviceEditor")]
-    public class RuntimeLocalDevice : RuntimeDevice, ILocalDevice, IApplicationComponent
+    public class RuntimeLocalDevice : RuntimeDevice, ILocalDevice
     {
         #region Properties
 

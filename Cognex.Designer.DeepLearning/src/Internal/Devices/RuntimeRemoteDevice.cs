@@ -44,14 +44,14 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
             {
                 // A server timeout marks the device disconnected with a timeout status. Recovery
                 // restores the OK status and the connected state.
-                EventHandler handler = (o, address) =>
+                EventHandler timedOutHandler = (o, e) =>
                 {
                     isConnected = false;
                     _status = Properties.Resources.CannotConnectToServiceTimeout;
                     NotifyDisconnected();
                 };
 
-                EventHandler restoreHandler = (o, address) =>
+                EventHandler recoveredHandler = (o, e) =>
                 {
                     isConnected = true;
                     _status = "OK";
@@ -61,7 +61,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
                 control = new HttpControl(WpfImage.Factory);
                 try
                 {
-                    ((control as IRemoteControl)).Connect(ServerAddress);
+                    (control as IRemoteControl).Connect(ServerAddress);
                 }
                 catch
                 {
@@ -71,8 +71,8 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
                     throw;
                 }
 
-                ((control as IRemoteControl)).ConnectionMonitor.ServerTimedOut += handler;
-                ((control as IRemoteControl)).ConnectionMonitor.ServerConnectionRecovered += restoreHandler;
+                (control as IRemoteControl).ConnectionMonitor.ServerTimedOut += timedOutHandler;
+                (control as IRemoteControl).ConnectionMonitor.ServerConnectionRecovered += recoveredHandler;
 
                 // The device counts as connected as soon as Connect returns. After that, only the
                 // monitor events change the state.

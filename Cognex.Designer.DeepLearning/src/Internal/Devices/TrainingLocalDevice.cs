@@ -18,7 +18,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
    [TypeName("TrainingLocalDevice")]
    [Category(typeof(Resources), "DeepLearning")]
    [Parameter(typeof(Resources), -97, "RuntimeLocalDevice", "AdvancedParameters", typeof(string), "TrainingLocalDevice", "LocalDeviceEditor")]
-   public class TrainingLocalDevice : TrainingDevice, ILocalDevice, IApplicationComponent
+   public class TrainingLocalDevice : TrainingDevice, ILocalDevice
    {
       /// <summary>
       /// Defaults to connecting when no parameters service is registered; when false, connecting
@@ -48,14 +48,14 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
       {
          // Both version properties read from the live control and return null before a connection;
          // the setters ignore values so loading a saved project cannot overwrite them.
-         get { var value = (control != null ? control.DotNETWrapperVersion.ToString() : null);; return value;}
+         get { return control != null ? control.DotNETWrapperVersion.ToString() : null; }
          set { }
       }
 
       [Saved]
       public string LibraryVersion
       {
-         get { var value = (control != null ? control.CLibraryVersion.ToString() : null);; return value;}
+         get { return control != null ? control.CLibraryVersion.ToString() : null; }
          set { }
       }
 

@@ -43,25 +43,21 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
          set;
       }
 
-      /// <summary>
-      /// Library version is not reported for the remote device and is always null.
-      /// </summary>
       [Saved]
       public string WrapperVersion
       {
          get
          {
-            var value = (control != null ? control.DotNETWrapperVersion.ToString() : null);
-
-            ;
-
-            return value;
+            return control != null ? control.DotNETWrapperVersion.ToString() : null;
          }
          set
          {
          }
       }
 
+      /// <summary>
+      /// Library version is not reported for the remote device and is always null.
+      /// </summary>
       [Saved]
       public string LibraryVersion
       {
@@ -91,13 +87,13 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
             {
                // The monitor handlers keep connection state, status and notifications in step with
                // server timeouts and recoveries.
-               EventHandler timedOut = (o, address) =>
+               EventHandler timedOut = (o, e) =>
                {
                   isConnected = false;
                   _status = Resources.CannotConnectToServiceTimeout;
                   NotifyDisconnected();
                };
-               EventHandler backUp = (o, address) =>
+               EventHandler recovered = (o, e) =>
                {
                   isConnected = true;
                   _status = "OK";
@@ -109,7 +105,7 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
                // Handlers are attached before Connect so an early timeout or recovery is not
                // missed.
                remoteControl.ConnectionMonitor.ServerTimedOut += timedOut;
-               remoteControl.ConnectionMonitor.ServerConnectionRecovered += backUp;
+               remoteControl.ConnectionMonitor.ServerConnectionRecovered += recovered;
 
                remoteControl.Connect(ServerAddress, null);
                // Set only when Connect returns without throwing.
@@ -141,14 +137,14 @@ namespace Cognex.Designer.DeepLearning.Internal.Devices
       /// <summary>
       /// Same logic as the inline timeout handler; this method is not subscribed anywhere here.
       /// </summary>
-      private void Utility_ServerTimedOut(object o, EventArgs address)
+      private void Utility_ServerTimedOut(object o, EventArgs e)
       {
          isConnected = false;
          _status = Resources.CannotConnectToServiceTimeout;
          NotifyDisconnected();
       }
 
-      private void Utility_ServerConnectionRecovered(object o, EventArgs arg2)
+      private void Utility_ServerConnectionRecovered(object o, EventArgs e)
       {
          isConnected = true;
          _status = "OK";
