@@ -469,7 +469,7 @@ namespace Cognex.Designer.DeepLearning
                 var attr = GetType().GetCustomAttribute<ToolTypeAttribute>(true);
                 // Throws NullReferenceException if no ToolTypeAttribute is found; this base class
                 // carries one, so derived classes inherit it.
-                return attr.toolType;
+                return attr.ToolType;
             }
         }
 
@@ -480,10 +480,10 @@ namespace Cognex.Designer.DeepLearning
             // Only the last dotted segment of the previous name is the tool's name.
             var oldName = e.PreviousName.Split('.').Last();
 
-            var firstToolWithOldName = Stream?.Tools.Descendants.Where(t => t.Name == oldName);
+            var toolsWithOldName = Stream?.Tools.Descendants.Where(t => t.Name == oldName);
 
             // The tool is renamed only when exactly one tool has the old name.
-            var tool = (firstToolWithOldName != null && firstToolWithOldName.Count() == 1) ? firstToolWithOldName.First() : null;
+            var tool = (toolsWithOldName != null && toolsWithOldName.Count() == 1) ? toolsWithOldName.First() : null;
 
             if (tool is Training.ITool)
             {

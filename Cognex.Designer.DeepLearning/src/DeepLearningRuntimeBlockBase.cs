@@ -83,7 +83,7 @@ namespace Cognex.Designer.DeepLearning
                 if (value != _workspaceName)
                 {
                     // store last name in case of deserialize error
-                    var wsTemp = _workspaceName;
+                    var previousWorkspaceName = _workspaceName;
                     // The name is assigned before the lookup because
                     // SetWorkspaceUsingWorkspaceName reads WorkspaceName; on failure the previous
                     // name is restored and nothing else changes.
@@ -95,7 +95,7 @@ namespace Cognex.Designer.DeepLearning
                     catch (Exception e)
                     {
                         Logger.Error(e.Message);
-                        _workspaceName = wsTemp;
+                        _workspaceName = previousWorkspaceName;
                         return;
                     }
 
@@ -104,14 +104,14 @@ namespace Cognex.Designer.DeepLearning
                     Sample = null;
                     // This removes the previous workspace from the device control; it does not
                     // delete its file.
-                    RemoveWorkspaceFromList(wsTemp);
+                    RemoveWorkspaceFromList(previousWorkspaceName);
 
                     // set the new filepath, clearing out the old one
                     if (IsRegistrationCompleted)
                     {
                         // Changes made while registration is still running are deserialization,
                         // not user edits, so they are not queued for file deletion.
-                        WorkspaceFilesManager.OnWorkspaceChanged(wsTemp, _workspaceName);
+                        WorkspaceFilesManager.OnWorkspaceChanged(previousWorkspaceName, _workspaceName);
                     }
                 }
             }
@@ -198,15 +198,15 @@ namespace Cognex.Designer.DeepLearning
         {
             // The workspace is added before its stream count can be checked, so a rejected
             // workspace has to be removed again.
-            var wsTemp = Control.Workspaces.Add(name, filePath);
+            var workspace = Control.Workspaces.Add(name, filePath);
             // only support 1-camera/2-line-scanner workspaces
-            if (GetStreamCount(wsTemp) > 1)
+            if (GetStreamCount(workspace) > 1)
             {
-                RemoveWorkspaceFromList(((ViDi2.IWorkspace)wsTemp).UniqueName);
+                RemoveWorkspaceFromList(((ViDi2.IWorkspace)workspace).UniqueName);
                 throw new InvalidArgumentException(Resources.OnlyWorkspacesWithASingleStreamAreSupported);
             }
 
-            return wsTemp;
+            return workspace;
         }
 
         public virtual void RemoveWorkspaceFromList(string workspaceName)

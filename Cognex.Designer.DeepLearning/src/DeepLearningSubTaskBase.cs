@@ -58,7 +58,7 @@ namespace Cognex.Designer.DeepLearning
 
         private bool _isRegistrationCompleted = false;
 
-        private int[] _selected_devices = new int[0];
+        private int[] _selectedGPUList = new int[0];
 
         private IDatabase _database = null;
         #endregion Private fields
@@ -73,7 +73,7 @@ namespace Cognex.Designer.DeepLearning
         public static readonly string ImagePinName = "Image";
         #endregion Protected Properties
      
-        #region public Conts
+        #region public Consts
         public static readonly string RuntimeWorkspacesDirectory = "RuntimeWorkspaces";
         public static readonly string TrainingArchiveDirectory= "TrainingArchives";
         public static readonly string DeletingPrefix = ".deleting";
@@ -195,7 +195,7 @@ namespace Cognex.Designer.DeepLearning
 
 
             // Any subtask added to a project needs to register with the service in order for the subtask state to be maintained correctly.
-            DeepLearningService dlService = Host.Register.GetComponent("DeepLearningService") as DeepLearningService;
+            DeepLearningService dlService = Host.Register.GetComponent(DeepLearningService.DisplayName) as DeepLearningService;
             dlService.AddSubTask(this);
 
             // Set properties in descending order of importance
@@ -221,12 +221,12 @@ namespace Cognex.Designer.DeepLearning
 
         public int[] SelectedGPUList
         {
-            get { return _selected_devices; }
+            get { return _selectedGPUList; }
             // This is a reference comparison. A freshly built array always counts as a change,
             // even when its contents are the same.
-            set { if (_selected_devices != value)
+            set { if (_selectedGPUList != value)
                 {
-                    _selected_devices = value;
+                    _selectedGPUList = value;
                     OnPropertyChanged(nameof(SelectedGPUList));
                     OnPropertyChanged(nameof(SelectedGPU));
                     // The grid property is kept in step with the list. Its change then comes back
@@ -720,7 +720,7 @@ namespace Cognex.Designer.DeepLearning
 
                     // Deep learning blocks are allowed only when the current control is licensed
                     // for the block's tool type. Without a control, they are always refused.
-                    ToolType toolType = childType.GetCustomAttribute<ToolTypeAttribute>(true).toolType;
+                    ToolType toolType = childType.GetCustomAttribute<ToolTypeAttribute>(true).ToolType;
                     if (this.Control != null && this.Control.License.Tools.ContainsKey(toolType))
                         return true;
 
@@ -776,7 +776,7 @@ namespace Cognex.Designer.DeepLearning
             }
 
             // Any subtask removed needs to deregister from the service to maintain the subtask state correctly.
-            DeepLearningService dlService = Host.Register.GetComponent("DeepLearningService") as DeepLearningService;
+            DeepLearningService dlService = Host.Register.GetComponent(DeepLearningService.DisplayName) as DeepLearningService;
             dlService.RemoveSubTask(this);
         }
 
@@ -786,12 +786,12 @@ namespace Cognex.Designer.DeepLearning
         public virtual void Removed()
         {
             CleanupProductSpecificEventHandlers();
-            this._trainingDeviceReference.Connected -= new EventHandler(_trainingDeviceReference_Connected);
-            this._trainingDeviceReference.Disconnected -= new EventHandler(_trainingDeviceReference_Disconnected);
-            this._trainingDeviceReference.NameChanged -= new EventHandler<NameChangedEventArgs>(_trainingDeviceReference_NameChanged);
-            this._runtimeDeviceReference.Connected -= new EventHandler(_runtimeDeviceReference_Connected);
-            this._runtimeDeviceReference.Disconnected -= new EventHandler(_runtimeDeviceReference_Disconnected);
-            this._runtimeDeviceReference.NameChanged -= new EventHandler<NameChangedEventArgs>(_runtimeDeviceReference_NameChanged);
+            this._trainingDeviceReference.Connected -= _trainingDeviceReference_Connected;
+            this._trainingDeviceReference.Disconnected -= _trainingDeviceReference_Disconnected;
+            this._trainingDeviceReference.NameChanged -= _trainingDeviceReference_NameChanged;
+            this._runtimeDeviceReference.Connected -= _runtimeDeviceReference_Connected;
+            this._runtimeDeviceReference.Disconnected -= _runtimeDeviceReference_Disconnected;
+            this._runtimeDeviceReference.NameChanged -= _runtimeDeviceReference_NameChanged;
 
             // Device event handlers are removed only after the product-specific handlers have been
             // cleaned up.
@@ -1228,7 +1228,7 @@ namespace Cognex.Designer.DeepLearning
                 IsSerializingAndWipingStream = true;
                 while (ChildComponentsAdded.Count() > 0)
                 {
-                    var c = ChildComponentsAdded.First() as IProjectComponent;
+                    var c = ChildComponentsAdded.First();
                     this.RemoveChild(c);
                 }
                 IsSerializingAndWipingStream = false;

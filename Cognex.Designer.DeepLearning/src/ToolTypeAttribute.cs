@@ -12,9 +12,9 @@ namespace Cognex.Designer.DeepLearning
     {
         public ToolTypeAttribute(ToolType toolType)
         {
-            this.toolType = toolType;
+            this.ToolType = toolType;
         }
 
-        public ToolType toolType { get; private set; }
+        public ToolType ToolType { get; private set; }
     }
 }

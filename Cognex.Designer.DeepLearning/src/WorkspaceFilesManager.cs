@@ -65,7 +65,7 @@ namespace Cognex.Designer.DeepLearning
 
             // Registering the workspace first means a multi-stream file is rejected before
             // anything is copied.
-            string filePath = AddFromFileToListManager.AddWorkspaceFromFileToList(runtimeWorkspaceFilePath).UniqueName;
+            string workspaceName = AddFromFileToListManager.AddWorkspaceFromFileToList(runtimeWorkspaceFilePath).UniqueName;
 
             if (!ServiceLocator.Instance
                 .GetExistingInstance<IProvideFileOperations>().DoesDirectoryExist(RuntimeWorkspacesDirectory))
@@ -76,9 +76,9 @@ namespace Cognex.Designer.DeepLearning
             // File.Copy does not overwrite, but the GUID name makes a clash with an existing file
             // unlikely.
             ServiceLocator.Instance.GetExistingInstance<IProvideFileOperations>()
-                .CopyFile(runtimeWorkspaceFilePath, GetRuntimeWorkspacePath(filePath));
+                .CopyFile(runtimeWorkspaceFilePath, GetRuntimeWorkspacePath(workspaceName));
 
-            return filePath;
+            return workspaceName;
         }
 
         public void OnWorkspaceChanged(string previousWorkspaceName, string newWorkspaceName)

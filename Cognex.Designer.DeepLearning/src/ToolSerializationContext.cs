@@ -63,7 +63,7 @@ namespace Cognex.Designer.DeepLearning
                 // Takes the upstream block's CopyGuid. It is Guid.Empty when there is no upstream
                 // block or when it is not a deep-learning block.
                 this.ParentToolGUID = (toolBlock.GetUpstreamBlock() as DeepLearningBlockBase) != null
-                    ? ((toolBlock.GetUpstreamBlock() as DeepLearningBlockBase)).CopyGuid
+                    ? (toolBlock.GetUpstreamBlock() as DeepLearningBlockBase).CopyGuid
                     : Guid.Empty;
             }
         }
