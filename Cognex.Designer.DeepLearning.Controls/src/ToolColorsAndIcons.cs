@@ -38,7 +38,7 @@ namespace Cognex.Designer.DeepLearning.Controls
         /// <summary>
         /// Each call gives a new Canvas, since the icons are not shared.
         /// </summary>
-        public static Canvas GetIconUriForTool(ToolType toolType)
+        public static Canvas GetIconForTool(ToolType toolType)
         {
             switch (toolType)
             {

@@ -56,27 +56,27 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
 
             XmlNodeList featureMetrics = document.SelectNodes("database_summary/feature_metrics/feature");
             // This is the count of labeled images across the whole database.
-            XmlNode featureMetric = document.SelectSingleNode("database_summary/counts/@labeled");
+            XmlNode labeledCount = document.SelectSingleNode("database_summary/counts/@labeled");
 
             bool noImages = false;
             bool missingRequiredFeature = false;
 
             // A missing count attribute is not taken as no images, so the indicator can still
             // show.
-            if (featureMetric != null)
+            if (labeledCount != null)
             {
-                noImages = (featureMetric.Value == "0");
+                noImages = (labeledCount.Value == "0");
             }
 
             if (featureMetrics != null)
             {
-                for (int count = 0; count < featureMetrics.Count; count++)
+                for (int i = 0; i < featureMetrics.Count; i++)
                 {
                     // A feature without a "required" attribute is skipped.
-                    if (featureMetrics[count].Attributes["required"]?.Value == "true")
+                    if (featureMetrics[i].Attributes["required"]?.Value == "true")
                     {
                         //we have to make sure the value exists
-                        if (featureMetrics[count].Attributes["labeled"]?.Value == "0")
+                        if (featureMetrics[i].Attributes["labeled"]?.Value == "0")
                         {
                             // One required feature with zero labels is enough, so the loop stops
                             // at the first.

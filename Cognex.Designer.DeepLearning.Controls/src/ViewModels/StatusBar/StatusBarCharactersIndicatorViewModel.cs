@@ -56,9 +56,9 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
 
             if (featureMetrics != null)
             {
-                for (int count = 0; count < featureMetrics.Count; count++)
+                for (int i = 0; i < featureMetrics.Count; i++)
                 {
-                    if (featureMetrics[count].Attributes["required"]?.Value != "true")
+                    if (featureMetrics[i].Attributes["required"]?.Value != "true")
                     {
                         continue;
                     }
@@ -67,12 +67,12 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.StatusBar
 
                     // A missing attribute counts as labeled, since only an exact "0" is excluded;
                     // the same applies to trained below.
-                    if (featureMetrics[count].Attributes["labeled"]?.Value != "0")
+                    if (featureMetrics[i].Attributes["labeled"]?.Value != "0")
                     {
                         labeledFeatureCount++;
                     }
 
-                    if (featureMetrics[count].Attributes["trained"]?.Value != "0")
+                    if (featureMetrics[i].Attributes["trained"]?.Value != "0")
                     {
                         trainedFeatureCount++;
                     }

@@ -143,7 +143,7 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Tools
 
         public Canvas ToolIcon
         {
-            get { return ToolColorsAndIcons.GetIconUriForTool(Tool?.Type ?? default(ToolType)); }
+            get { return ToolColorsAndIcons.GetIconForTool(Tool?.Type ?? default(ToolType)); }
         }
 
         public ToolStatusBarItemViewModel HamburgerMenuItem { get; private set; }

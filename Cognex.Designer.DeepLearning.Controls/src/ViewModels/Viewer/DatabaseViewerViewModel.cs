@@ -21,16 +21,16 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Viewer
         {
             get
             {
-                var viewModel = base.ContextMenuViewModel;
+                var menuItems = base.ContextMenuViewModel;
                 // Single throws if the base menu has no entry bound to Rename, or more than one,
                 // so a change in the base menu fails here rather than removing the wrong items.
-                var renameMenuIndex = viewModel.IndexOf(viewModel.Single(cmvm => cmvm.Command == Rename));
+                var renameMenuIndex = menuItems.IndexOf(menuItems.Single(cmvm => cmvm.Command == Rename));
                 // Each removal shifts the following entries down, so removing at the same index
                 // three times drops the rename entry and the two entries after it.
-                viewModel.RemoveAt(renameMenuIndex);
-                viewModel.RemoveAt(renameMenuIndex);
-                viewModel.RemoveAt(renameMenuIndex);
-                return viewModel;
+                menuItems.RemoveAt(renameMenuIndex);
+                menuItems.RemoveAt(renameMenuIndex);
+                menuItems.RemoveAt(renameMenuIndex);
+                return menuItems;
             }
         }
     }
@@ -45,12 +45,12 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Viewer
         {
             get
             {
-                var viewModel = base.ContextMenuViewModel;
-                var renameMenuIndex = viewModel.IndexOf(viewModel.Single(cmvm => cmvm.Command == Rename));
-                viewModel.RemoveAt(renameMenuIndex);
-                viewModel.RemoveAt(renameMenuIndex);
-                viewModel.RemoveAt(renameMenuIndex);
-                return viewModel;
+                var menuItems = base.ContextMenuViewModel;
+                var renameMenuIndex = menuItems.IndexOf(menuItems.Single(cmvm => cmvm.Command == Rename));
+                menuItems.RemoveAt(renameMenuIndex);
+                menuItems.RemoveAt(renameMenuIndex);
+                menuItems.RemoveAt(renameMenuIndex);
+                return menuItems;
             }
         }
     }
@@ -65,12 +65,12 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Viewer
         {
             get
             {
-                var viewModel = base.ContextMenuViewModel;
-                var renameMenuIndex = viewModel.IndexOf(viewModel.Single(cmvm => cmvm.Command == Rename));
-                viewModel.RemoveAt(renameMenuIndex);
-                viewModel.RemoveAt(renameMenuIndex);
-                viewModel.RemoveAt(renameMenuIndex);
-                return viewModel;
+                var menuItems = base.ContextMenuViewModel;
+                var renameMenuIndex = menuItems.IndexOf(menuItems.Single(cmvm => cmvm.Command == Rename));
+                menuItems.RemoveAt(renameMenuIndex);
+                menuItems.RemoveAt(renameMenuIndex);
+                menuItems.RemoveAt(renameMenuIndex);
+                return menuItems;
             }
         }
     }
@@ -89,8 +89,8 @@ namespace Cognex.Designer.DeepLearning.Controls.ViewModels.Viewer
 
                 // Blue and red databases are matched first, so they get their own viewers even if
                 // they also implement IToolDatabase; moving this case up would hide them.
-                case IToolDatabase tTool:
-                    return new ToolViewerViewModel(tTool);
+                case IToolDatabase toolDatabase:
+                    return new ToolViewerViewModel(toolDatabase);
 
                 default:
                     // A null database yields null rather than a viewer; any other database gets

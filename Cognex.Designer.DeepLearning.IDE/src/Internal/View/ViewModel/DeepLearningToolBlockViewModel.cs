@@ -43,7 +43,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View.ViewModel
     {
             get
             {
-                return ToolColorsAndIcons.GetIconUriForTool(Model.Tool.Type);
+                return ToolColorsAndIcons.GetIconForTool(Model.Tool.Type);
             }
     }
     }
