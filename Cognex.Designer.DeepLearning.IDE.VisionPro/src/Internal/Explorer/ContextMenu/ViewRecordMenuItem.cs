@@ -39,8 +39,8 @@ namespace Cognex.Designer.DeepLearning.IDE.VisionPro.Internal.Explorer.ContextMe
             // Opens, or creates if absent, the record editor for the clicked sub-task through the
             // shared document manager, so the "Record" path must match the one the provider
             // accepts.
-            var incrementalTrainTask = subject as DeepLearningSubTaskBase;
-            Locator.Current.GetInstance<IDocumentManager>().GetEditor(incrementalTrainTask, DeepLearningRecordDocumentProvider.RecordEditorPath, true);
+            var subTask = subject as DeepLearningSubTaskBase;
+            Locator.Current.GetInstance<IDocumentManager>().GetEditor(subTask, DeepLearningRecordDocumentProvider.RecordEditorPath, true);
         }
 
         protected override bool InternalGetIsVisible(object subject)
@@ -52,10 +52,10 @@ namespace Cognex.Designer.DeepLearning.IDE.VisionPro.Internal.Explorer.ContextMe
 
         protected override bool InternalGetIsEnabled(object subject)
         {
-            var incrementalTrainTask = subject as DeepLearningSubTaskBase;
+            var subTask = subject as DeepLearningSubTaskBase;
             // Disabled when there is no training workspace, so the editor is only opened for a
             // sub-task that has one.
-            return incrementalTrainTask != null && incrementalTrainTask.TrainingWorkspace != null;
+            return subTask != null && subTask.TrainingWorkspace != null;
         }
     }
 }
