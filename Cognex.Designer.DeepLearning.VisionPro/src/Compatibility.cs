@@ -16,7 +16,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
       // constructed.
       if (!isCompatibilitySet)
       {
-        AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolveHandler);
+        AppDomain.CurrentDomain.AssemblyResolve += AssemblyResolveHandler;
         isCompatibilitySet = true;
       }
     }

@@ -145,7 +145,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
   public void UpdateTags(ICogRecord masterRecord, ICogImage fullImage, CogRectangleAffine viewRegion, IAffineTransform transform)
   {
    CogRectangleAffine affine = new CogRectangleAffine();
-   var name = fullImage.SelectedSpaceName;
+   var selectedSpaceName = fullImage.SelectedSpaceName;
    // Switching to the root space "#" makes Width and Height and the centering rectangle pixel
    // based; the caller's space is restored right after the transform.
    fullImage.SelectedSpaceName = "#";
@@ -156,12 +156,12 @@ namespace Cognex.Designer.DeepLearning.VisionPro
    // Calculate the transform
    var transformedImage = transform.Transform(fullImage, affine);
 
-   fullImage.SelectedSpaceName = name;
-   transformedImage.SelectedSpaceName = name;
+   fullImage.SelectedSpaceName = selectedSpaceName;
+   transformedImage.SelectedSpaceName = selectedSpaceName;
 
    // The display record gets the cropped image, titled "<block name> - <view name>", and reuses
    // the master record's subrecords unchanged.
-   var recordToDisplay = new ViDi2.VisionPro.Records.Record(transformedImage, ((Block)_owner).Name + " - " + _viewName);
+   var recordToDisplay = new ViDi2.VisionPro.Records.Record(transformedImage, _owner.Name + " - " + _viewName);
    foreach (ICogRecord subRecord in masterRecord.SubRecords)
    {
     recordToDisplay.SubRecords.Add(subRecord);
@@ -180,13 +180,13 @@ namespace Cognex.Designer.DeepLearning.VisionPro
    // The view center is mapped into the transformed image's pixels, and the pan is the offset from
    // the image center. For a 1000 by 800 image and a center mapped to (300, 500), PanX is 200 and
    // PanY is -100.
-   var transformInPixels = transformedImage.PixelFromRootTransform;
-   var iox = transformedImage.Width / 2.0;
-   var ioy = transformedImage.Height / 2.0;
-   double vrcx, vrcy;
-   transformInPixels.MapPoint(viewRegion.CenterX, viewRegion.CenterY, out vrcx, out vrcy);
-   PanXTag?.UpdateDoubleValue(iox - vrcx);
-   PanYTag?.UpdateDoubleValue(ioy - vrcy);
+   var pixelFromRootTransform = transformedImage.PixelFromRootTransform;
+   var imageCenterX = transformedImage.Width / 2.0;
+   var imageCenterY = transformedImage.Height / 2.0;
+   double viewCenterX, viewCenterY;
+   pixelFromRootTransform.MapPoint(viewRegion.CenterX, viewRegion.CenterY, out viewCenterX, out viewCenterY);
+   PanXTag?.UpdateDoubleValue(imageCenterX - viewCenterX);
+   PanYTag?.UpdateDoubleValue(imageCenterY - viewCenterY);
   }
 
   /// <summary>

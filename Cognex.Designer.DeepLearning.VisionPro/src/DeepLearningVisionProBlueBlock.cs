@@ -14,7 +14,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
   [DisplayName("Locate")]
   [Description(typeof(Cognex.Designer.DeepLearning.Properties.Resources), "DeepLearningBlueBlock")]
   [TypeName("DLBlue")]
-  [RequiredContainerAttribute(typeof(DeepLearningSubTaskBase))]
+  [RequiredContainer(typeof(DeepLearningSubTaskBase))]
   public class DeepLearningVisionProBlueBlock : DeepLearningBlueBlock, ICanEnableTransformedRecords
   {
     /// <summary>

@@ -14,7 +14,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
   [DisplayName("Read")]
   [Description(typeof(Cognex.Designer.DeepLearning.Properties.Resources), "DeepLearningReaderBlock")]
   [TypeName("DLBlueRead")]
-  [RequiredContainerAttribute(typeof(DeepLearningSubTaskBase))]
+  [RequiredContainer(typeof(DeepLearningSubTaskBase))]
   public class DeepLearningVisionProBlueReadBlock : DeepLearningBlueReadBlock, ICanEnableTransformedRecords
   {
     /// <summary>

@@ -14,7 +14,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
   [DisplayName("Classify")]
   [Description(typeof(Cognex.Designer.DeepLearning.Properties.Resources), "DeepLearningGreenBlock")]
   [TypeName("DLGreen")]
-  [RequiredContainerAttribute(typeof(DeepLearningSubTaskBase))]
+  [RequiredContainer(typeof(DeepLearningSubTaskBase))]
   public class DeepLearningVisionProGreenBlock : DeepLearningGreenBlock, ICanEnableTransformedRecords
   {
     /// <summary>

@@ -16,7 +16,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
   [DisplayName("Analyze")]
   [Description(typeof(Cognex.Designer.DeepLearning.Properties.Resources), "DeepLearningRedBlock")]
   [TypeName("DLRed")]
-  [RequiredContainerAttribute(typeof(DeepLearningSubTaskBase))]
+  [RequiredContainer(typeof(DeepLearningSubTaskBase))]
   public class DeepLearningVisionProRedBlock : DeepLearningRedBlock, ICanEnableTransformedRecords
   {
     /// <summary>

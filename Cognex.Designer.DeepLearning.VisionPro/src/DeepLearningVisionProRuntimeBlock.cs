@@ -119,9 +119,9 @@ namespace Cognex.Designer.DeepLearning.VisionPro
     /// </summary>
     protected internal virtual void UpdateOverallResults()
     {
-      var recordSiteName = Handle.Name;
+      var recordName = Handle.Name;
 
-      ICogRecord resultRecordWithImage = new Record(Image, recordSiteName);
+      ICogRecord resultRecordWithImage = new Record(Image, recordName);
 
       // iterate over all the tool results
       foreach (var tool in Workspace.Streams.Single().Tools.Descendants)

@@ -41,7 +41,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
         /// Starts as an empty array so the lookups in the calibration methods never have to test
         /// for null.
         /// </summary>
-        private CalibrationLookup[] _xformLookups = new CalibrationLookup[0];
+        private CalibrationLookup[] _calibrations = new CalibrationLookup[0];
 
         /// <summary>
         /// DeepLearningVisionProSubTask constructor
@@ -60,7 +60,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
             // deployed again.
             if (!_deploymentStatus.IsDeployed)
             {
-                var service = Locator.Current.GetInstanceOrDefault<IDeploymentService>(null);
+                var service = Locator.Current.GetInstanceOrDefault<IDeploymentService>();
                 if (service != null)
                 {
                     // PreDeployment can throw to abort deployment before any files are written.
@@ -112,7 +112,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
         /// <summary>
         /// Gets a collection of child blocks in this block.
         /// </summary>
-        public IEnumerable<DeepLearningBlockBase> ChildVisionProBlocks => ChildDeepLearningBlocks.Where(block => (block.ProductSpecificBehavior as VisionProBlockBehavior) != null);
+        public IEnumerable<DeepLearningBlockBase> ChildVisionProBlocks => ChildDeepLearningBlocks.Where(block => block.ProductSpecificBehavior is VisionProBlockBehavior);
 
         /// <summary>
         /// Saved with the project, and a null value from loading becomes an empty array.
@@ -120,15 +120,15 @@ namespace Cognex.Designer.DeepLearning.VisionPro
         [Saved]
         public CalibrationLookup[] Calibrations
         {
-            get => _xformLookups;
+            get => _calibrations;
             set
             {
                 if (value == null)
                 {
-                    _xformLookups = new CalibrationLookup[0];
+                    _calibrations = new CalibrationLookup[0];
                     return;
                 }
-                _xformLookups = value;
+                _calibrations = value;
             }
         }
 
@@ -149,7 +149,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                 var img = vidiImg.ToCogImage();
                 // Calibrations are grouped per training stream, so only the lookup of the current
                 // stream applies.
-                var lookup = Calibrations.FirstOrDefault(lookup => lookup.StreamGuid == TrainingStream.Uuid);
+                var lookup = Calibrations.FirstOrDefault(candidate => candidate.StreamGuid == TrainingStream.Uuid);
                 var calInfo = lookup?.GetCalibrationOrDefault(filename);
                 if (calInfo != null)
                 {
@@ -181,7 +181,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
             // Without a training stream there is no lookup key, so nothing is stored.
             if (TrainingStream != null)
             {
-                var lookup = Calibrations.FirstOrDefault(lookup => lookup.StreamGuid == TrainingStream.Uuid);
+                var lookup = Calibrations.FirstOrDefault(candidate => candidate.StreamGuid == TrainingStream.Uuid);
                 if (lookup == null)
                 {
                     lookup = new CalibrationLookup(TrainingStream.Uuid);
@@ -191,14 +191,14 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                     list.Add(lookup);
                     Calibrations = list.ToArray();
                 }
-                var xhInfo = new ImageCoordinateSpaceInfo()
+                var calibrationInfo = new ImageCoordinateSpaceInfo()
                 {
                     CalibrationTransform = xform,
                     PixelFromRootTransform = img.PixelFromRootTransform,
                 };
 
                 // A file that is added again replaces its earlier entry.
-                lookup.AddOrReplaceCalibration(AddedFilename, xhInfo);
+                lookup.AddOrReplaceCalibration(AddedFilename, calibrationInfo);
             }
             xform = img.GetTransform("#", img.SelectedSpaceName);
             xform.MapPoint(0, 0, out var x, out var y);
@@ -208,7 +208,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
         {
             if (TrainingStream != null)
             {
-                var lookup = Calibrations.FirstOrDefault(lookup => lookup.StreamGuid == TrainingStream.Uuid);
+                var lookup = Calibrations.FirstOrDefault(candidate => candidate.StreamGuid == TrainingStream.Uuid);
                 lookup?.RemoveCalibration(filename);
             }
         }
@@ -220,7 +220,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
         {
             if (TrainingStream != null)
             {
-                var lookup = Calibrations.FirstOrDefault(lookup => lookup.StreamGuid == TrainingStream.Uuid);
+                var lookup = Calibrations.FirstOrDefault(candidate => candidate.StreamGuid == TrainingStream.Uuid);
                 if (lookup != null)
                 {
                     var allImages = TrainingStream.Database.List();
@@ -274,15 +274,14 @@ namespace Cognex.Designer.DeepLearning.VisionPro
         protected override void UpdateOverallResults()
         {
             var masterName = Handle.Name;
-            var blockNameSpace = _recordTag.Handle.Name;
             var tags = Host.Tags.Tags;
             var record = new ViDi2.VisionPro.Records.Record(Image, masterName);
             var subRecords = new List<ICogRecord>();
             
             // Individual block results
-            foreach (var productSolutionComponent in ChildComponents)
+            foreach (var childComponent in ChildComponents)
             {
-                if (productSolutionComponent is DeepLearningBlockBase deepLearningBlock)
+                if (childComponent is DeepLearningBlockBase deepLearningBlock)
                 {
                     // Blocks without a status or whose status is Error are left out of the overall
                     // record.
@@ -293,7 +292,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                 }
                 
                 // Lastly pick up view records from Locate and Inspect tools
-                if (productSolutionComponent is VisionProToolBlock visionProToolBlock &&
+                if (childComponent is VisionProToolBlock visionProToolBlock &&
                     visionProToolBlock.Status != null && visionProToolBlock.Status.Result != ProcessingResult.Error)
                 {
                     foreach (var tag in tags)
@@ -304,7 +303,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                         if (tag.Handle.Name.StartsWith(visionProToolBlock.Handle.Name + "."))
                         {
                             var tagRecord = tag.GetValue() as ICogRecord;
-                            if (tagRecord != null && tag.Handle.Name.StartsWith(visionProToolBlock.Handle.Name))
+                            if (tagRecord != null)
                             {
                                 subRecords.Add(tagRecord);
                             }
@@ -347,7 +346,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
         {
             if (!IsDeployed)
             {
-                var service = Locator.Current.GetInstanceOrDefault<IDeploymentService>(null);
+                var service = Locator.Current.GetInstanceOrDefault<IDeploymentService>();
                 if (service != null)
                 {
                     service.Deploying -= Deploying;
@@ -409,10 +408,10 @@ namespace Cognex.Designer.DeepLearning.VisionPro
             {
                 if (!settings.OverwriteFolders)
                 {
-                    var axHandOverTrainingArchivePath = new DirectoryInfo(Path.Combine(settings.DeploymentFolder, TrainingArchiveDirectory));
-                    if (axHandOverTrainingArchivePath.Exists)
+                    var trainingArchivePath = new DirectoryInfo(Path.Combine(settings.DeploymentFolder, TrainingArchiveDirectory));
+                    if (trainingArchivePath.Exists)
                     {
-                        axHandOverTrainingArchivePath.Delete(true);
+                        trainingArchivePath.Delete(true);
                     }
 
                     var trainingWorkspacePath = new DirectoryInfo(Path.Combine(settings.DeploymentFolder, WorkspaceName));
@@ -483,7 +482,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
             // matching when they were added.
             if (!_deploymentStatus.IsDeployed)
             {
-                var service = Locator.Current.GetInstanceOrDefault<IDeploymentService>(null);
+                var service = Locator.Current.GetInstanceOrDefault<IDeploymentService>();
                 if (service != null)
                 {
                     service.PreDeployment -= CheckConfiguration;

@@ -62,22 +62,22 @@ namespace Cognex.Designer.DeepLearning.VisionPro
         {
             // The sub-record is looked up by block name, so the block's record must be in the
             // master record under that name.
-            ViDi2.VisionPro.Records.IToolRecord iToolRecord = (IToolRecord)masterRecord.SubRecords[block.Name];
+            IToolRecord toolRecord = (IToolRecord)masterRecord.SubRecords[block.Name];
             var image = masterRecord.Content as ICogImage;
             int viewCount = 0;
-            if (iToolRecord != null)
+            if (toolRecord != null)
             {
-                for (int j = 0; j < iToolRecord.SubRecords.Count; ++j)
+                for (int j = 0; j < toolRecord.SubRecords.Count; ++j)
                 {
-                    var record = iToolRecord.SubRecords[j] as ViDi2.VisionPro.Records.ViewRecord;
-                    var recordContentAsRectAffine = record?.Content as CogRectangleAffine;
-                    if (recordContentAsRectAffine != null && image != null)
+                    var record = toolRecord.SubRecords[j] as ViDi2.VisionPro.Records.ViewRecord;
+                    var viewRegion = record?.Content as CogRectangleAffine;
+                    if (viewRegion != null && image != null)
                     {
                         // We want to add query block pins (matches, poses, rects)
-                        var maskPose = block as ICanEnableTransformedRecords;
+                        var transformableBlock = block as ICanEnableTransformedRecords;
                         // Only blocks that ask for affine transforms take a view index, so View0,
                         // View1 and so on count just those views.
-                        if (maskPose != null && maskPose.ShouldDoAffineTransform)
+                        if (transformableBlock != null && transformableBlock.ShouldDoAffineTransform)
                         {
                             var viewTagName = $"View{viewCount++}";
                             if (!ViewTags.TryGetValue(viewTagName, out var viewTags))
@@ -85,7 +85,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                                 viewTags = new DeepLearningViewTags(viewTagName, block);
                                 ViewTags[viewTagName] = viewTags;
                             }
-                            viewTags.UpdateTags(masterRecord, image, recordContentAsRectAffine, Transform);
+                            viewTags.UpdateTags(masterRecord, image, viewRegion, Transform);
                         }
                     }
                 }
@@ -123,15 +123,15 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                 }
             }
 
-            var mps = _posesPin?.Value;
-            if (mps != null)
+            var poses = _posesPin?.Value;
+            if (poses != null)
             {
                 // manual roi only allows views with size = 0
                 var manualRoi = block.Tool.RegionOfInterest as IManualRegionOfInterest;
                 int i = 0;
                 // One mask is shared by all poses, otherwise there must be one mask per pose, for
                 // example 3 masks need 3 poses.
-                if (masks.Count > 1 && masks.Count != mps.Count())
+                if (masks.Count > 1 && masks.Count != poses.Count())
                 {
                     throw new System.ArgumentException("Poses and mask count missmatch");
                 }
@@ -140,9 +140,9 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                 var image = block.ParentSubTask.Image as ViDi2.VisionPro.Image;
                 var im = image.InternalImage;
 
-                foreach (var mp in mps)
+                foreach (var pose in poses)
                 {
-                    if (mp == null)
+                    if (pose == null)
                     {
                         // A null pose adds no view but still takes a mask index, so masks stay
                         // paired with their poses.
@@ -151,7 +151,7 @@ namespace Cognex.Designer.DeepLearning.VisionPro
                     }
                     // Maps the pose into pixel space and linearises it at the origin, and scaling
                     // is then set to 1.
-                    xform = im.GetTransform("#", ".").ComposeBase(mp).LinearTransform(0, 0);
+                    xform = im.GetTransform("#", ".").ComposeBase(pose).LinearTransform(0, 0);
                     xform.Scaling = 1.0;
 
                     IImage mask = null;

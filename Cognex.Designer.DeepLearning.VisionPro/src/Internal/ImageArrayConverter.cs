@@ -25,10 +25,10 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Internal {
             ICogImage[] result = null;
             // A null value throws here, unlike the pose converter, which tolerates null and
             // returns null.
-            Type vt = value.GetType();
+            Type valueType = value.GetType();
             // Any implementation of ICogImage qualifies, not only one concrete type; anything else
             // yields null.
-            if (typeof(ICogImage).IsAssignableFrom(vt)) {
+            if (typeof(ICogImage).IsAssignableFrom(valueType)) {
                 result = new[] { value as ICogImage };
             }
             return result;
@@ -40,8 +40,8 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Internal {
             // Any destination type other than an image array yields null rather than deferring to
             // the base converter.
             if (destinationType == typeof(ICogImage[])) {
-                Type vt = value.GetType();
-                if(typeof(ICogImage).IsAssignableFrom(vt)) {
+                Type valueType = value.GetType();
+                if(typeof(ICogImage).IsAssignableFrom(valueType)) {
                     result = new[] { value as ICogImage };
                 }
             }

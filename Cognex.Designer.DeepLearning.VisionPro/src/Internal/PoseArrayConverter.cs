@@ -33,20 +33,20 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Internal {
             CogTransform2DLinear[] result = null;
             // Null-conditional so a null value falls through every branch and returns null instead
             // of throwing.
-            Type vType = value?.GetType();
+            Type valueType = value?.GetType();
             // A single pose becomes a one-element array; the same instance is placed in it.
-            if (vType == typeof(CogTransform2DLinear)) {
+            if (valueType == typeof(CogTransform2DLinear)) {
                 result = new[] { value as CogTransform2DLinear };
             }
-            else if (vType == typeof(CogPMAlignResults)) {
+            else if (valueType == typeof(CogPMAlignResults)) {
                 // The cast is to the exact overload type, so the matching GetPoses is chosen at
                 // compile time.
                 result = GetPoses(value as CogPMAlignResults);
             }
-            else if (vType == typeof(CogSearchMaxResults)) {
+            else if (valueType == typeof(CogSearchMaxResults)) {
                 result = GetPoses(value as CogSearchMaxResults);
             }
-            else if (vType == typeof(CogPMRedLineResults)) {
+            else if (valueType == typeof(CogPMRedLineResults)) {
                 result = GetPoses(value as CogPMRedLineResults);
             }
             return result;
@@ -61,17 +61,17 @@ namespace Cognex.Designer.DeepLearning.VisionPro.Internal {
             CogTransform2DLinear[] result = null;
             if (destinationType == typeof(CogTransform2DLinear[]))
             {
-                Type vType = value?.GetType();
-                if (vType == typeof(CogTransform2DLinear)) {
+                Type valueType = value?.GetType();
+                if (valueType == typeof(CogTransform2DLinear)) {
                     result = new[] { value as CogTransform2DLinear };
                 }
-                else if (vType == typeof(CogPMAlignResults)) {
+                else if (valueType == typeof(CogPMAlignResults)) {
                     result = GetPoses(value as CogPMAlignResults);
                 }
-                else if (vType == typeof(CogSearchMaxResults)) {
+                else if (valueType == typeof(CogSearchMaxResults)) {
                     result = GetPoses(value as CogSearchMaxResults);
                 }
-                else if (vType == typeof(CogPMRedLineResults)) {
+                else if (valueType == typeof(CogPMRedLineResults)) {
                     result = GetPoses(value as CogPMRedLineResults);
                 }
             }
