@@ -140,7 +140,7 @@ namespace Cognex.Designer.DeepLearning.IDE
             _windowManager = windowManager;
         }
 
-        // Does not openr Records folder in Explorer
+        // Does not open Records folder in Explorer
         public override bool CanOpen(IApplicationComponent subject, string path = "")
         {
             // The "Record" path is refused before the base check runs.
@@ -156,8 +156,8 @@ namespace Cognex.Designer.DeepLearning.IDE
             // clone or import one.
             if (trainWorkspace == null)
             {
-                var dls = new DeepLearningSubTaskEditorWindow(subject as DeepLearningSubTaskBase);
-                _windowManager.ShowCenteredDialog(dls);
+                var window = new DeepLearningSubTaskEditorWindow(subject as DeepLearningSubTaskBase);
+                _windowManager.ShowCenteredDialog(window);
             }
             else
             {
@@ -172,9 +172,9 @@ namespace Cognex.Designer.DeepLearning.IDE
     {
         DeepLearningSubTaskBase Subject;
 
-        public DeepLearningSubTaskEditorWindow(DeepLearningSubTaskBase s)
+        public DeepLearningSubTaskEditorWindow(DeepLearningSubTaskBase subject)
         {
-            Subject = s;
+            Subject = subject;
             InitializeComponent();
             this.DataContext = this;
         }
@@ -217,17 +217,17 @@ namespace Cognex.Designer.DeepLearning.IDE
 
         private void Clone_Click(object sender, RoutedEventArgs e)
         {
-            string selDevice = (string)ServiceNames.SelectedValue;
+            string selectedDevice = (string)ServiceNames.SelectedValue;
             // With no device chosen, no clone is made, but the editor still opens and the window
             // closes.
-            if (selDevice != null && selDevice != "")
+            if (selectedDevice != null && selectedDevice != "")
             {
                 // Single throws if two devices share the chosen name; this happens outside the try
                 // block.
-                var masterWs = Locator.Current.GetInstance<IRegister>().FindComponents<TrainingDevice>().Single(b => b.Name == selDevice).Control.Workspaces[Subject.WorkspaceName];
+                var sourceWorkspace = Locator.Current.GetInstance<IRegister>().FindComponents<TrainingDevice>().Single(b => b.Name == selectedDevice).Control.Workspaces[Subject.WorkspaceName];
                 // The source workspace must be open before Export.
-                if (!masterWs.IsOpen)
-                    masterWs.Open();
+                if (!sourceWorkspace.IsOpen)
+                    sourceWorkspace.Open();
                 Exception exception = null;
                 // Errors are caught inside the wait scope and shown only after it ends, so the
                 // message box does not appear behind the busy indicator.
@@ -237,7 +237,7 @@ namespace Cognex.Designer.DeepLearning.IDE
                     {
                         // The exported copy is added under the subject's own workspace name on the
                         // subject's training device.
-                        Subject.TrainingDevice.Control.Workspaces.Add(Subject.WorkspaceName, masterWs.Export());
+                        Subject.TrainingDevice.Control.Workspaces.Add(Subject.WorkspaceName, sourceWorkspace.Export());
                     }
                     catch (Exception exc)
                     {

@@ -104,7 +104,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
                 dlBlock.TrainingTool.Move(deeplearningBlocks.SingleOrDefault(b => b.CopyGuid == ctx.ParentToolGUID)?.TrainingTool);
 
                 // Reuse original ROI for newly created tool
-                if (ctx.NeedsROIRestored == true)
+                if (ctx.NeedsROIRestored)
                 {
                     using (var stm = new MemoryStream(ctx.SerializedROI))
                         dlBlock.TrainingTool.RegionOfInterest.Import(stm);

@@ -34,9 +34,9 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
             _documentManager = ServiceLocatorCore.Current.GetInstanceOrDefault<IDocumentManager>();
             if (_documentManager != null)
             {
-                _documentManager.CurrentDocumentChanged += _documentManager_CurrentDocumentChanged; ;
+                _documentManager.CurrentDocumentChanged += _documentManager_CurrentDocumentChanged;
             }
-            _register.ComponentAdded += Initialization_ComponentAdded;
+            _register.ComponentAdded += Register_ComponentAdded;
             _register.ComponentRemoving += Register_ComponentRemoving;
             _application = application;
             _application.ApplicationShutdownInitiated += _application_ApplicationShutdownInitiated;
@@ -79,7 +79,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
         }
 
         /// <summary>
-        /// Unsubscribes the handlers attached in Initialization_ComponentAdded, so a removed
+        /// Unsubscribes the handlers attached in Register_ComponentAdded, so a removed
         /// component no longer reaches this handler.
         /// </summary>
         private void Register_ComponentRemoving(object sender, ComponentEventArgs e)
@@ -87,13 +87,13 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
             IApplicationComponent component = _register.GetComponent(e.Handle.Ptr);
             if (component is IDeepLearningSubTask)
             {
-                (component as IDeepLearningSubTask).TrainingDeviceChangedEvent -= new TrainingDeviceChanged(SubTask_ResetTrainingDeviceEvent);
-                (component as IDeepLearningSubTask).StreamNameChangedEvent -= new StreamNameChanged(SubTask_StreamChangedEvent);
+                (component as IDeepLearningSubTask).TrainingDeviceChangedEvent -= SubTask_ResetTrainingDeviceEvent;
+                (component as IDeepLearningSubTask).StreamNameChangedEvent -= SubTask_StreamChangedEvent;
             }
             if (component is ILocalDevice || component is IRemoteDevice)
             {
-                (component as Device).Disconnected -= Initialization_Disconnected;
-                (component as Device).Connected -= Initialization_Connected;
+                (component as Device).Disconnected -= Device_Disconnected;
+                (component as Device).Connected -= Device_Connected;
 
                 // Subtasks bound to the removed device by name get an empty device name.
                 var subTasks = _register.FindComponents<DeepLearningSubTaskBase>().Where(st => st.TrainingDeviceName == e.Handle.Name);
@@ -102,7 +102,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
             }
         }
 
-        private void Initialization_ComponentAdded(object sender, ComponentEventArgs e)
+        private void Register_ComponentAdded(object sender, ComponentEventArgs e)
         {
             IApplicationComponent component = _register.GetComponent(e.Handle.Ptr);
 
@@ -114,8 +114,8 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
 
             if (component is ILocalDevice || component is IRemoteDevice)
             {
-                (component as Device).Disconnected += Initialization_Disconnected;
-                (component as Device).Connected += Initialization_Connected;
+                (component as Device).Disconnected += Device_Disconnected;
+                (component as Device).Connected += Device_Connected;
             }
         }
 
@@ -123,7 +123,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
         /// A device coming back is assigned to every subtask that currently has no device of that
         /// kind. This goes through the property object, not the typed setter.
         /// </summary>
-        private void Initialization_Connected(object sender, EventArgs e)
+        private void Device_Connected(object sender, EventArgs e)
         {
             var device = sender as TrainingDevice;
             if (device != null)
@@ -134,9 +134,9 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
 
                 foreach (var st in subTasks)
                 {
-                    var dev = st.GetProperty("TrainingDeviceName");
-                    if (dev != null)
-                        dev.Value = device.Handle.Name;
+                    var deviceNameProperty = st.GetProperty("TrainingDeviceName");
+                    if (deviceNameProperty != null)
+                        deviceNameProperty.Value = device.Handle.Name;
                 }
             }
             var runtimeDevice = sender as RuntimeDevice;
@@ -148,9 +148,9 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
 
                 foreach (var st in subTasks)
                 {
-                    var dev = st.GetProperty("RuntimeDeviceName");
-                    if (dev != null)
-                        dev.Value = runtimeDevice.Handle.Name;
+                    var deviceNameProperty = st.GetProperty("RuntimeDeviceName");
+                    if (deviceNameProperty != null)
+                        deviceNameProperty.Value = runtimeDevice.Handle.Name;
                 }
             }
         }
@@ -178,7 +178,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal
         /// <summary>
         /// Only subtasks whose training device is the sender lose their editor.
         /// </summary>
-        private void Initialization_Disconnected(object sender, EventArgs e)
+        private void Device_Disconnected(object sender, EventArgs e)
         {
             var subTasks = ServiceLocatorCore.Current.GetInstance<IRegister>().FindComponents<DeepLearningSubTaskBase>();
             foreach (DeepLearningSubTaskBase st in subTasks)

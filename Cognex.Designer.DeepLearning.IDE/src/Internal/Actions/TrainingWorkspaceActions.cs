@@ -41,8 +41,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = TrainingWorkspaceFileFilter;
             openFileDialog.FilterIndex = 1;
-            bool? flag = openFileDialog.ShowDialog();
-            if (flag == true)
+            if (openFileDialog.ShowDialog() == true)
             {
                 Exception exception = null;
                 // Waiter can be null, and a using block on a null resource is allowed, so the
@@ -83,11 +82,10 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
         {
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = TrainingWorkspaceFileFilter;
-            saveFileDialog.FileName = dlSubTask.Name + ".vwsa";
+            saveFileDialog.FileName = dlSubTask.Name + DeepLearningSubTaskBase.TrainingArchiveExtension;
             saveFileDialog.FilterIndex = 1;
             saveFileDialog.RestoreDirectory = true;
-            bool? flag = saveFileDialog.ShowDialog();
-            if (flag == true)
+            if (saveFileDialog.ShowDialog() == true)
             {
                 Exception exception = null;
                 using (Waiter?.Wait(Resources.ExportingWorkspace))
@@ -119,15 +117,14 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
             }
         }
 
-        public static void ExportRuntimeWorskpace(DeepLearningSubTaskBase dlSubTask)
+        public static void ExportRuntimeWorkspace(DeepLearningSubTaskBase dlSubTask)
         {
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = RuntimeWorkspaceFileFilter;
-            saveFileDialog.FileName = dlSubTask.Name + ".vrws";
+            saveFileDialog.FileName = dlSubTask.Name + DeepLearningSubTaskBase.RuntimeWorkspaceExtension;
             saveFileDialog.FilterIndex = 1;
             saveFileDialog.RestoreDirectory = true;
-            bool? flag = saveFileDialog.ShowDialog();
-            if (flag == true)
+            if (saveFileDialog.ShowDialog() == true)
             {
                 Exception exception = null;
                 using (Waiter?.Wait(Resources.ExportingRuntimeWorkspace))
@@ -168,12 +165,12 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
             }
             // The query is lazy, so each Count and First call re-reads ChildComponents after the
             // previous removal; a materialized list would go stale.
-            IEnumerable<IProjectComponent> enumerable = from c in dlSubTask.ChildComponents
-                                                        where c != dlSubTask.GetInputsBlock() && c != dlSubTask.GetOutputsBlock()
-                                                        select c;
-            while (enumerable.Count() > 0)
+            IEnumerable<IProjectComponent> blocksToRemove = from c in dlSubTask.ChildComponents
+                                                            where c != dlSubTask.GetInputsBlock() && c != dlSubTask.GetOutputsBlock()
+                                                            select c;
+            while (blocksToRemove.Count() > 0)
             {
-                dlSubTask.RemoveChild(enumerable.First());
+                dlSubTask.RemoveChild(blocksToRemove.First());
             }
             dlSubTask.SerializedStreamsData.Clear();
             dlSubTask.GetInputsBlock().OffsetX = 0.0;
@@ -194,19 +191,16 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
             foreach (IStream stream in workspace.Streams)
             {
                 dlSubTask.StreamName = stream.Name;
-                Point point = default(Point);
-                point.X = 0.0;
-                point.Y = 0.0;
-                Point point2 = point;
-                foreach (ITool item in stream.Tools)
+                Point lastPosition = new Point(0.0, 0.0);
+                foreach (ITool tool in stream.Tools)
                 {
                     // The first tool sits at the start; each later root tool goes one row down and
                     // 0.2 column to the right of where the previous subtree ended.
-                    point2 = AddDlBlock(dlSubTask, item, null, point2.X + ((item != stream.Tools.First()) ? 0.2 : 0.0), point2.Y + ((item == stream.Tools.First()) ? 0 : 1));
+                    lastPosition = AddDlBlock(dlSubTask, tool, null, lastPosition.X + ((tool != stream.Tools.First()) ? 0.2 : 0.0), lastPosition.Y + ((tool == stream.Tools.First()) ? 0 : 1));
                 }
                 // Arranging is skipped when the stream produced no blocks besides the input and
                 // output blocks.
-                if (dlSubTask.ChildComponents.Where((IProjectComponent b) => !(b is SubTaskInOutBlock)).Count() > 0)
+                if (dlSubTask.ChildComponents.Where(b => !(b is SubTaskInOutBlock)).Count() > 0)
                 {
                     dlSubTask.ReArrange();
                 }
@@ -214,8 +208,8 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
             // Leaves the first stream of the archive selected once every stream has been built.
             dlSubTask.StreamName = workspace.Streams.Names.First();
             dlSubTask.ResetStreamEditor();
-            IDocumentManager instanceOrDefault = Cognex.ServiceLocator.Locator.Current.GetInstanceOrDefault<IDocumentManager>();
-            instanceOrDefault?.CloseEditor(dlSubTask, DeepLearningBlockDocumentProvider.DatabasePath);
+            IDocumentManager documentManager = Cognex.ServiceLocator.Locator.Current.GetInstanceOrDefault<IDocumentManager>();
+            documentManager?.CloseEditor(dlSubTask, DeepLearningBlockDocumentProvider.DatabasePath);
         }
 
         /// <summary>
@@ -225,31 +219,31 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Actions
         /// </summary>
         private static Point AddDlBlock(DeepLearningSubTaskBase dlSubTask, ITool tool, DeepLearningBlockBase parent, double x, double y)
         {
-            DeepLearningBlockBase deepLearningBlockBase = dlSubTask.CreateBlock(tool.Type);
-            deepLearningBlockBase.Name = tool.Name;
-            deepLearningBlockBase.ShowMarkingInput = parent != null;
-            // x and y are grid units; 250 and 120 scale them to the block width and height.
-            deepLearningBlockBase.OffsetX = dlSubTask.GetInputsBlock().OffsetX + x * 250.0;
-            dlSubTask.AddChild(deepLearningBlockBase);
+            DeepLearningBlockBase block = dlSubTask.CreateBlock(tool.Type);
+            block.Name = tool.Name;
+            block.ShowMarkingInput = parent != null;
+            // x and y are grid units; blockSizeX and blockSizeY scale them to the block width and height.
+            block.OffsetX = dlSubTask.GetInputsBlock().OffsetX + x * blockSizeX;
+            dlSubTask.AddChild(block);
             if (parent != null)
             {
-                dlSubTask.AddLink(parent, DeepLearningBlockBase.MarkingOutputPinName, deepLearningBlockBase, DeepLearningBlockBase.MarkingInputPinName, verifyOnly: false);
+                dlSubTask.AddLink(parent, DeepLearningBlockBase.MarkingOutputPinName, block, DeepLearningBlockBase.MarkingInputPinName, verifyOnly: false);
             }
             else
             {
-                dlSubTask.AddLink(dlSubTask.GetInputsBlock(), DeepLearningSubTaskBase.ImagePinName, deepLearningBlockBase, DeepLearningBlockBase.ImagePinName, verifyOnly: false);
+                dlSubTask.AddLink(dlSubTask.GetInputsBlock(), DeepLearningSubTaskBase.ImagePinName, block, DeepLearningBlockBase.ImagePinName, verifyOnly: false);
             }
             Point result = new Point(x, y);
             foreach (ITool child in tool.Children)
             {
                 // The first child goes one full column to the right of its parent; later siblings
                 // go one row down and 0.2 column right of the previous subtree's end.
-                result = AddDlBlock(dlSubTask, child, deepLearningBlockBase, result.X + ((child != tool.Children.First()) ? 0.2 : 1.0), result.Y + ((child == tool.Children.First()) ? 0 : 1));
+                result = AddDlBlock(dlSubTask, child, block, result.X + ((child != tool.Children.First()) ? 0.2 : 1.0), result.Y + ((child == tool.Children.First()) ? 0 : 1));
             }
             // The block is centred vertically between its own row and the last row its subtree
             // used. For example, y 0 with the subtree ending at row 2 gives an offset of (0 + 2) *
             // 120 / 2 = 120.
-            deepLearningBlockBase.OffsetY = dlSubTask.GetInputsBlock().OffsetY + (y + result.Y) * 120.0 / 2.0;
+            block.OffsetY = dlSubTask.GetInputsBlock().OffsetY + (y + result.Y) * blockSizeY / 2.0;
             return result;
         }
     }

@@ -30,12 +30,12 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer
             string fileNamePath = System.IO.Path.Combine(ViDi2.Helper.GetViDiRootEnvironnementVariable(), "Docs", "VisionPro DL", "Content", "Topics", "integration", "vde-integration.htm");
             if (!File.Exists(fileNamePath))
             {
-                var doc = new ViDi.NET.UI.DocumentMessageDialog();
-                doc.Title = Resources.ErrorDocumentationNotFoundCaption;
+                var dialog = new ViDi.NET.UI.DocumentMessageDialog();
+                dialog.Title = Resources.ErrorDocumentationNotFoundCaption;
                 // Owned by the main window so it stays above it. Unlike Initialization, this
                 // assumes Application.Current is set.
-                doc.Owner = System.Windows.Application.Current.MainWindow;
-                doc.ShowDialog();
+                dialog.Owner = System.Windows.Application.Current.MainWindow;
+                dialog.ShowDialog();
             }
             else
             {

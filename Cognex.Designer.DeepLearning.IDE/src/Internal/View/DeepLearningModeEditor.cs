@@ -18,7 +18,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View
             // enum value.
             List<DeepLearningMode> enumList = ((DeepLearningMode[])Enum.GetValues(typeof(DeepLearningMode))).ToList();
             enumList.Remove(DeepLearningMode.Remote);
-            SetItemSource(enumList as IEnumerable, typeof(DeepLearningMode));
+            SetItemSource(enumList, typeof(DeepLearningMode));
         }
     }
 }

@@ -13,8 +13,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View
                 throw new System.NotSupportedException();
 
             var val = (TimeSpan)value;
-            var maxTimeSpan = TimeSpan.MaxValue;
-            if (maxTimeSpan.Equals(val))
+            if (TimeSpan.MaxValue.Equals(val))
                 return Properties.Resources.Estimating + "...";
 
             return val;

@@ -39,7 +39,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View
                 {
                     var modeProvider = Locator.Current.GetInstance<IDevEnvModeProvider>();
                     thisControl.StreamEditorViewModel = new StreamEditorViewModel(thisControl.Value, modeProvider);
-                };
+                }
             }
         }
         #endregion

@@ -36,10 +36,10 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer.ContextMenu
 
     protected override void InternalExecuteDefault(object subject)
     {
-      var trainingFunctionBase = subject as DeepLearningSubTaskBase;
+      var subTask = subject as DeepLearningSubTaskBase;
       // Opens or activates the editor for the sub-task under the Database path, which the document
       // provider accepts only for sub-tasks with that path.
-      Locator.Current.GetInstance<IDocumentManager>().GetEditor(trainingFunctionBase, DeepLearningBlockDocumentProvider.DatabasePath, true, null);
+      Locator.Current.GetInstance<IDocumentManager>().GetEditor(subTask, DeepLearningBlockDocumentProvider.DatabasePath, true, null);
     }
 
     protected override bool InternalGetIsVisible(object subject)

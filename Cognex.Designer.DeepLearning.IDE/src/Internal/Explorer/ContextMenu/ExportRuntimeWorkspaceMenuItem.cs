@@ -41,13 +41,13 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer.ContextMenu
     {
       // A non-sub-task subject reaches the action as null; visibility normally restricts the
       // subject to sub-tasks.
-      TrainingWorkspaceActions.ExportRuntimeWorskpace(subject as DeepLearningSubTaskBase);
+      TrainingWorkspaceActions.ExportRuntimeWorkspace(subject as DeepLearningSubTaskBase);
     }
 
     protected override bool InternalGetIsVisible(object subject)
     {
       // Hidden for the subject of the current document, when a document is open.
-      return subject is DeepLearningSubTaskBase && !(_documentManager.CurrentDocument?.Subject == subject);
+      return subject is DeepLearningSubTaskBase && _documentManager.CurrentDocument?.Subject != subject;
     }
 
     protected override bool InternalGetIsEnabled(object subject)

@@ -45,7 +45,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.Explorer.ContextMenu
     protected override bool InternalGetIsVisible(object subject)
     {
       // Hidden for the subject of the current document, when a document is open.
-      return subject is DeepLearningSubTaskBase && !(_documentManager.CurrentDocument?.Subject == subject);
+      return subject is DeepLearningSubTaskBase && _documentManager.CurrentDocument?.Subject != subject;
     }
 
     protected override bool InternalGetIsEnabled(object subject)

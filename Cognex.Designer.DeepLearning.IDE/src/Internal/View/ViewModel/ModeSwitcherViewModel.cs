@@ -69,8 +69,8 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View.ViewModel
         {
             bool isProgram = Locator.Current.GetInstance<IDevEnvModeProvider>().Mode == DevEnvMode.Program;
             // An Invalid internal mode blocks switching even while in program mode.
-            bool isNotRun = Model.InternalMode != DeepLearningMode.Invalid;
-            return isProgram && isNotRun;
+            bool hasValidMode = Model.InternalMode != DeepLearningMode.Invalid;
+            return isProgram && hasValidMode;
         }
     }
 }

@@ -85,7 +85,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View.ViewModel
 
                 if (devices.Count == 0)
                 {
-                    var cpu = new GpuViewModel { ID = -1, Name = ViDi2.Helper.NoGPU, Selected = false };
+                    var cpu = new GpuViewModel { ID = ViDi2.Helper.NoGPUId, Name = ViDi2.Helper.NoGPU, Selected = false };
                     cpu.PropertyChanged += Gpu_PropertyChanged;
 
                     gpus.Add(cpu);
@@ -138,7 +138,7 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View.ViewModel
         public void UpdateSelectedGpus()
         {
             var builder = new StringBuilder();
-            int i = 0;
+            int selectedCount = 0;
             foreach (var gvm in Gpus)
             {
                 if (gvm.Selected)
@@ -147,11 +147,11 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View.ViewModel
                         builder.Append(',');
 
                     builder.Append(gvm.ID);
-                    i++;
+                    selectedCount++;
                 }
             }
 
-            if (i == 1 && Gpus.Any(g => g.Selected && g.ID == ViDi2.Helper.NoGPUId))
+            if (selectedCount == 1 && Gpus.Any(g => g.Selected && g.ID == ViDi2.Helper.NoGPUId))
             {
                 SelectedGpus = ViDi2.Helper.NoGPU;
             }
@@ -165,12 +165,12 @@ namespace Cognex.Designer.DeepLearning.IDE.Internal.View.ViewModel
                 }
                 SelectedGpus = ViDi2.Helper.AllGPU;
             }
-            else if (Gpus.Length != 0 && i == 0)
+            else if (Gpus.Length != 0 && selectedCount == 0)
             {
                 // Entries exist but none is selected.
                 SelectedGpus = Resources.UnavailableGPU;
             }
-            else if (i == 0)
+            else if (selectedCount == 0)
             {
                 SelectedGpus = ViDi2.Helper.NoGPU;
             }

@@ -13,7 +13,7 @@ namespace Cognex.Designer.VisionPro.IDE.Exports.IconProviders
     [Export(typeof(IIconProvider<RuntimeLocalDevice>))]
     class RuntimeLocalDeviceIconProvider: IIconProvider<RuntimeLocalDevice>
     {
-        #region IIconProvider<RuntimeDevice> implementation
+        #region IIconProvider<RuntimeLocalDevice> implementation
                 
         public object Subject { get; set; }
 
@@ -31,7 +31,7 @@ namespace Cognex.Designer.VisionPro.IDE.Exports.IconProviders
     [Export(typeof(IIconProvider<RuntimeRemoteDevice>))]
     class RuntimeRemoteDeviceIconProvider : IIconProvider<RuntimeRemoteDevice>
     {
-        #region IIconProvider<RuntimeDevice> implementation
+        #region IIconProvider<RuntimeRemoteDevice> implementation
                 
         public object Subject { get; set; }
 
@@ -48,7 +48,7 @@ namespace Cognex.Designer.VisionPro.IDE.Exports.IconProviders
     [Export(typeof(IIconProvider<TrainingRemoteDevice>))]
     class TrainingRemoteDeviceIconProvider : IIconProvider<TrainingRemoteDevice>
     {
-        #region IIconProvider<RuntimeDevice> implementation
+        #region IIconProvider<TrainingRemoteDevice> implementation
                 
         public object Subject { get; set; }
 
@@ -65,7 +65,7 @@ namespace Cognex.Designer.VisionPro.IDE.Exports.IconProviders
     [Export(typeof(IIconProvider<TrainingLocalDevice>))]
     class TrainingLocalDeviceIconProvider : IIconProvider<TrainingLocalDevice>
     {
-        #region IIconProvider<RuntimeDevice> implementation
+        #region IIconProvider<TrainingLocalDevice> implementation
                 
         public object Subject { get; set; }
 
